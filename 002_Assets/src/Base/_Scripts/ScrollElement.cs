@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class ScrollElement : MonoBehaviour {
+
+	public LevelType levelType;
+
+	public void SetSelected()
+	{
+	}
+}

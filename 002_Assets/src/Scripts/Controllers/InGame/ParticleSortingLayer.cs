@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ParticleSortingLayer : MonoBehaviour {
+	public int renderQueue;
+	void Start () {
+		renderer.sharedMaterial.renderQueue = renderQueue;	
+	}
+}
