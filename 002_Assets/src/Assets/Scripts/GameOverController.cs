@@ -336,7 +336,7 @@ public class GameOverController : MonoBehaviour
           earnedXP = 0;
         }
 
-        if(RacingController.instance.currentRace.bonusType != RacingBonusType.none){
+        if(RacingController.instance.currentRace.bonusType != RaceBonusType.None){
           if(!DataController.instance.getRaceBonusState(RacingController.instance.currentMap.levelType, RacingController.instance.currentRace.id) && RacingUIController.isBonusWin){
             DataController.instance.setRaceBonusState(RacingController.instance.currentMap.levelType, RacingController.instance.currentRace.id, RacingUIController.isBonusWin);
             raceBonusCoins = RacingController.instance.currentRace.bonusCoin;

@@ -93,7 +93,7 @@ public class InGameController : MonoBehaviour
 
         for (int i = 0; i < 300; i++)
         {
-            speedTextCaches[0] = i.ToString();
+            speedTextCaches[i] = i.ToString();
         }
 
         speedUnitChanged(DataController.instance.speedUnitKMH);
@@ -114,6 +114,12 @@ public class InGameController : MonoBehaviour
     public void displayUI()
     {
         container.SetActive(true);
+    }
+
+    public void disableNotification(NotificationWidget notification)
+    {
+        notification.notificationLabel.enabled = false;
+        notification.notificationBG.enabled = false;
     }
 
     private static int currentNearPassIndex = 0;

@@ -117,7 +117,7 @@ public class MultiPlayerRoomsController : MonoBehaviour
                 {
                     PopupController.display(ScriptLocalization.warning, ScriptLocalization.notenoughcoinsforroom);
                     PopupController.addButton(ScriptLocalization.no, null, PopupButtonColor.GRAY);
-                    PopupController.addButton(ScriptLocalization.yes, () => { StoreController.instance.display(StoreTypes.Coin); }, PopupButtonColor.YELLOW);
+                    PopupController.addButton(ScriptLocalization.yes, () => { StoreController.instance.display(StoreTypes.Coins); }, PopupButtonColor.YELLOW);
                 }
                 else
                 {
@@ -132,7 +132,7 @@ public class MultiPlayerRoomsController : MonoBehaviour
         {
             PopupController.display(ScriptLocalization.warning, ScriptLocalization.notenoughcoinsforroom);
             PopupController.addButton(ScriptLocalization.no, null, PopupButtonColor.GRAY);
-            PopupController.addButton(ScriptLocalization.yes, () => { StoreController.instance.display(StoreTypes.Coin); }, PopupButtonColor.YELLOW);
+            PopupController.addButton(ScriptLocalization.yes, () => { StoreController.instance.display(StoreTypes.Coins); }, PopupButtonColor.YELLOW);
         }
         else // proceed on select room
         {
@@ -140,7 +140,7 @@ public class MultiPlayerRoomsController : MonoBehaviour
             ApplicationController.currentLevelType = room.Level;
 
             Hide();
-            MultiPlayerController.instance.Display();
+            MultiPlayerMatchingController.instance.Display();
         }
     }
 }

@@ -219,7 +219,7 @@ public class TrafficController : MonoBehaviour {
 
     private void recalculateCurrentRaceDifficultyForLoseRaces() {
         float loseCount = DataController.instance.getLoseRaceCountForRace(ApplicationController.currentLevelType, RacingController.instance.currentRace.id);
-        if (RacingController.instance.currentRace.racingType == RaceType.Standart && loseCount > 1f) {
+        if (RacingController.instance.currentRace.racingType == RacingType.CampaignRacing && loseCount > 1f) {
             calculatedRaceDifficulty = RacingController.instance.currentRace.difficulty * (1f - Mathf.Clamp(loseCount * 0.06f, 0f, 0.5f));
             calculatedRaceTrafficRate = RacingController.instance.currentRace.trafficRate * (1f - Mathf.Clamp(loseCount * 0.04f, 0f, 0.5f));
             calculatedRaceTrafficMobility = RacingController.instance.currentRace.trafficMobility * (1f - Mathf.Clamp(loseCount * 0.05f, 0f, 0.5f));

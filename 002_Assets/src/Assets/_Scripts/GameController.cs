@@ -547,7 +547,7 @@ public class GameController : MonoBehaviour {
         {
             racingUIController.resetRace();
 
-        } else if(ApplicationController.currentGameType == GameType.Racing)
+        } else if(ApplicationController.currentGameType == GameType.Multiplayer)
         {
             multiplayerUIController.resetRace();
         }

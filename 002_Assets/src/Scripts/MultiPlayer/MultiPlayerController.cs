@@ -74,7 +74,7 @@ public class MultiPlayerController : MonoBehaviour
 			currentMapWinCount	= DataController.instance.multiplayerMap2WonCount;
 		} else if (ApplicationController.currentLevelType == LevelType.Winter) {
 			currentMapWinCount	= DataController.instance.multiplayerMap3WonCount;
-		} else if (ApplicationController.currentLevelType == LevelType.City) {
+		} else if (ApplicationController.currentLevelType == LevelType.Village) {
 			currentMapWinCount	= DataController.instance.multiplayerMap4WonCount;
 		}
 

@@ -521,7 +521,7 @@ public class CarController : MonoBehaviour {
         {
             if (GameController.gameStatus == GameStatus.INGAME && carStatus != CarStatus.CRASHED && carStatus != CarStatus.BLINKING)
             {
-                handleFrontSideHit();
+                StartCoroutine(handleFrontSideHit());
                 currentSpeed = Mathf.Max(0, Mathf.Min(currentSpeed, aiController.speed - 1));
                 Vector3 carPosition = carTransform.position;
                 carPosition.z = Mathf.Min(carPosition.z, aiController.aiTransform.position.z - aiController.halfLength - halfLength);

@@ -95,7 +95,7 @@ public class LevelController : MonoBehaviour
 			RenderSettings.fogDensity = Mathf.MoveTowards(RenderSettings.fogDensity, newDensity, Time.deltaTime * changingSpeed);
 			yield return new WaitForEndOfFrame();
 		}
-		Invoke("changeFogDensity", UnityEngine.Random.Range(3f, 10f));
+		Invoke("changeFogDensityCoroutine", UnityEngine.Random.Range(3f, 10f));
 	}
 
 	private void prepareTiles()

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using MultiplayerMachine;
 using UnityEngine.UI;
 
 
@@ -192,7 +191,7 @@ public class MapController : MonoBehaviour
         }
         if(gotoRaces)
         {
-            if (RacingController.instance.currentMap.levelType == LevelType.Free && RacingController.instance.currentMap.lastRaceId >= RacingController.instance.currentMap.races.Length)
+            if (RacingController.instance.currentMap.levelType == LevelType.Village && RacingController.instance.currentMap.lastRaceId >= RacingController.instance.currentMap.races.Length)
             {
                 currentMap = LevelType.Desert;
                 if(RacingController.instance.maps[1].lastRaceId < 0)
@@ -301,7 +300,7 @@ public class MapController : MonoBehaviour
         {
             currentMapId = 1;
         }
-        else if (currentMap == LevelType.Free)
+        else if (currentMap == LevelType.Village)
         {
             currentMapId = 0;
         }
@@ -325,7 +324,7 @@ public class MapController : MonoBehaviour
         mapTitle.text = I2.Loc.ScriptLocalization.Get(currentMap.ToString().ToLower());
         refreshMapRaces();
         updateWeathers();
-        if(ApplicationController.currentGameType == GameType.Free)
+        if(ApplicationController.currentGameType == GameType.Missions)
         {
             missionsToggle.isOn = true;
         }
@@ -591,7 +590,7 @@ public class MapController : MonoBehaviour
     public void buttonMultiplayerClicked()
     {
         MenuSoundController.instance.playFromPool(AudioType.UI_CLICK);
-        int id = currentMapId * 4 + currentMapId;
+        int id = currentMapId * 4;
         if(MultiplayerConnection.SelectedRoomType != null && MultiplayerConnection.SelectedRoomType.RoomID != ApplicationController.instance.syncedData.gameTypes[id].RoomID && MultiplayerConnection.isSearching)
         {
             buttonCancelSearchClicked();
@@ -617,7 +616,7 @@ public class MapController : MonoBehaviour
             PopupController.addButton(I2.Loc.ScriptLocalization.no, null, PopupButtonColor.GRAY);
             PopupController.addButton(I2.Loc.ScriptLocalization.yes, delegate
             {
-                StoreController.instance.display(StoreTypes.Coin);
+                StoreController.instance.display(StoreTypes.Coins);
             }, PopupButtonColor.YELLOW);
         }
     }
@@ -639,7 +638,7 @@ public class MapController : MonoBehaviour
         }
         else
         {
-            if (ApplicationController.currentGameType == GameType.Free)
+            if (ApplicationController.currentGameType == GameType.Missions)
             {
                 DataController.instance.shouldDisplayTrainerForFreeMode = false;
             }
@@ -846,7 +845,7 @@ public class MapController : MonoBehaviour
         }
         else
         {
-            if (DataController.instance.selectedGameType == GameType.Free)
+            if (DataController.instance.selectedGameType == GameType.Missions)
             {
                 missionsToggle.isOn = true;
             }
@@ -1090,7 +1089,7 @@ public class MapController : MonoBehaviour
                 TrainerController.display(TrainingTypes.TheEnd, bossBg, 100f, false);
             }
         }
-        if (RacingController.instance.currentMap.levelType == LevelType.Free)
+        if (RacingController.instance.currentMap.levelType == LevelType.Village)
         {
             if (DataController.instance.shouldDisplayTrainerForPolice && RacingController.instance.currentMap.currentRaceId == RacingController.instance.currentMap.lastRaceId && currentRace.policeRate > 0f)
             {

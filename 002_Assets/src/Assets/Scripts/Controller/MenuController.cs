@@ -1,4 +1,3 @@
-using Assets.Scripts.Utils.Controllers;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -137,7 +136,7 @@ public class MenuController : MonoBehaviour
         else if(ApplicationController.shouldForwardToStore)
         {
             menuState = MenuState.PLAYNOWSCREEN;
-            StoreController.instance.display(StoreTypes.Coin);
+            StoreController.instance.display(StoreTypes.Coins);
             ApplicationController.shouldForwardToStore = false;
         }
         else if(ApplicationController.shouldForwardToRooms && MultiplayerConnection.isConnected)

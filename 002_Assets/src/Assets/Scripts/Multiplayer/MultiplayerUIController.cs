@@ -1,6 +1,5 @@
 using UnityEngine;
 using I2.Loc;
-using Talrelin;
 using System;
 using System.Linq;
 using UnityEngine.UI;
@@ -381,7 +380,7 @@ public class MultiPlayerUIController : MonoBehaviour
             {
                 DataController.instance.multiplayerMap3WonCount++;
             }
-            else if (ApplicationController.currentLevelType == LevelType.Desert )
+            else if (ApplicationController.currentLevelType == LevelType.Village)
             {
                 DataController.instance.multiplayerMap4WonCount++;
             }

@@ -499,7 +499,7 @@ public class GarageController : MonoBehaviour
                 GGAnalytics.instance.SendDesignEvent("Garage:Tire Purchased:" + currentGarageItem.index, 1f);
                 if (CyraRex.PGS.IsSignedIn)
                 {
-                    CyraRex.PGS.IncrementEvent("PLAY_GAMES_EVENT_ID_COLOR", 1);
+                    CyraRex.PGS.IncrementEvent("PLAY_GAMES_EVENT_ID_TIRE", 1);
                 }
                 lastSelectedUsableTires = (CarTire)currentGarageItem;
                 currentCar.carData.lastSelectedTire = (CarTire)currentGarageItem;
@@ -523,7 +523,7 @@ public class GarageController : MonoBehaviour
             PopupController.addButton(I2.Loc.ScriptLocalization.no, null, PopupButtonColor.GRAY);
             PopupController.addButton(I2.Loc.ScriptLocalization.yes, () =>
             {
-                StoreController.instance.display(StoreTypes.Coin);
+                StoreController.instance.display(StoreTypes.Coins);
                 if (coinNeeded >= 20000)
                 {
                     StoreController.instance.tabCoinsClicked(true);
@@ -640,7 +640,7 @@ public class GarageController : MonoBehaviour
         PopupController.addButton(I2.Loc.ScriptLocalization.no, null, PopupButtonColor.GRAY);
         PopupController.addButton(I2.Loc.ScriptLocalization.yes, () =>
         {
-            StoreController.instance.display(StoreTypes.Coin);
+            StoreController.instance.display(StoreTypes.Coins);
             if (coinsNeeded >= 20000) {
                 StoreController.instance.tabCoinsClicked(true);
             }

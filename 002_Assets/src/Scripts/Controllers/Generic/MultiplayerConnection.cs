@@ -94,6 +94,7 @@ public class MultiplayerConnection : MonoBehaviour {
 	public static Coroutine FindGameCoroutine;
 	public static Texture2D SelfCarPicture;
 	public static Texture2D OpponentCarPicture;
+	public static Texture2D SelfCarTopPicture, OpponentCarTopPicture;
 
 	public void CancelFindRandomOpponent()
 	{

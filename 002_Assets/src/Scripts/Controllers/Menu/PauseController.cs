@@ -39,7 +39,7 @@ public class PauseController : MonoBehaviour {
 
   public void display() {
     isOpen = true;
-    if (ApplicationController.currentLaneType == LaneType.RIGHT_ONLY) {
+    if (ApplicationController.currentLaneType == LaneType.Oneway) {
       this.wrongLaneRowGO.SetActive(false);
     }
     else {

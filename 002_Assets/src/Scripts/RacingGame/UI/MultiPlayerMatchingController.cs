@@ -166,7 +166,7 @@ public class MultiPlayerMatchingController: MonoBehaviour
 		SelfCountry.text = ApplicationController.instance.syncedData.countryName;
 		SelfWins.text = DataController.instance.wins.ToString();
 
-		RenderCamTextureSet textureSet = MultiPlayerRenderCamera.instance.getCarTexture( MultiplayerConnection.CarData );
+		RenderCamTextureSet textureSet = new RenderCamTextureSet { orthoTexture = MultiPlayerRenderCamera.instance.getCarTexture( MultiplayerConnection.CarData ) };
 		MultiplayerConnection.SelfCarPicture = textureSet.orthoTexture;
 		MultiplayerConnection.SelfCarTopPicture = textureSet.topTexture;
 		
@@ -186,7 +186,7 @@ public class MultiPlayerMatchingController: MonoBehaviour
 		OpponenentWins.text = MultiplayerConnection.GameData.Opponent.Wins.ToString();
 
 
-		RenderCamTextureSet textureSet = MultiPlayerRenderCamera.instance.getCarTexture( MultiplayerConnection.OpponentCarData );
+		RenderCamTextureSet textureSet = new RenderCamTextureSet { orthoTexture = MultiPlayerRenderCamera.instance.getCarTexture( MultiplayerConnection.OpponentCarData ) };
 		MultiplayerConnection.OpponentCarPicture = textureSet.orthoTexture;
 		MultiplayerConnection.OpponentCarTopPicture = textureSet.topTexture;
 

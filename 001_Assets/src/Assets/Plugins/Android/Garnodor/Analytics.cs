@@ -30,7 +30,7 @@ namespace CyraRex
 
 		public static void LogScreen(string screenName)
 		{
-			string activated = PlayerPrefs.GetString("firstlauch_check_version", "-");
+			string activated = PlayerPrefs.GetString("firstlaunch_check_version", "-");
 
 			if(activated == "-")
 				return;
@@ -40,7 +40,7 @@ namespace CyraRex
 
 		public static void LogEvent(string category, string action, string label)
 		{
-			string activated = PlayerPrefs.GetString("firstlauch_check_version", "-");
+			string activated = PlayerPrefs.GetString("firstlaunch_check_version", "-");
 
 			if(activated == "-")
 				return;
@@ -50,7 +50,7 @@ namespace CyraRex
 
 		public static void LogItem(string orderID, string storeName, double revenue, string currencyCode, string itemName, string sku)
 		{
-			string activated = PlayerPrefs.GetString("firstlauch_check_version", "-");
+			string activated = PlayerPrefs.GetString("firstlaunch_check_version", "-");
 
 			if(activated == "-")
 				return;
@@ -58,9 +58,14 @@ namespace CyraRex
 			pluginClass.CallStatic ("logTransaction", orderID, storeName, revenue, currencyCode, itemName,sku);
 		}
 
+		public static void trackPurchase(string sku, double price, string currency)
+		{
+			pluginClass.CallStatic ("trackPurchase", sku, price, currency);
+		}
+
 		public static void SetDimension(Hashtable dimensions)
 		{
-			string activated = PlayerPrefs.GetString("firstlauch_check_version", "-");
+			string activated = PlayerPrefs.GetString("firstlaunch_check_version", "-");
 
 			if(activated == "-")
 				return;
@@ -75,7 +80,7 @@ namespace CyraRex
 
 		public static void SetDimension(int dimensionID, string dimensionValue)
 		{
-						string activated = PlayerPrefs.GetString("firstlauch_check_version", "-");
+						string activated = PlayerPrefs.GetString("firstlaunch_check_version", "-");
 			
 						if(activated == "-")
 							return;

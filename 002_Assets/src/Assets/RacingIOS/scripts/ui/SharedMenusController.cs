@@ -116,7 +116,7 @@ public class SharedMenusController : MonoBehaviour
     public void buttonCoinClicked()
     {
 		MenuSoundController.instance.playFromPool(AudioType.UI_CLICK);
-        StoreController.instance.display(StoreTypes.Coin);
+        StoreController.instance.display(StoreTypes.Coins);
         if (MultiplayerConnection.isSearching)
         {
             MapController.instance.buttonCancelSearchClicked();

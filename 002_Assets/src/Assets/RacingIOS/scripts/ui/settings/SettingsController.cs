@@ -236,7 +236,7 @@ public class SettingsController : MonoBehaviour
 	
 	void Awake()
 	{
-        stringToControlModes.Add("gyro", ControlMode.GYRO);
+        stringToControlModes.Add("gyro", ControlMode.GYROSCOPE);
         stringToControlModes.Add("buttons", ControlMode.BUTTONS);
         stringToControlModes.Add("wheel", ControlMode.STEERING_WHEEL);
         stringToControlModes.Add("joystick", ControlMode.JOYSTICK);

@@ -1,0 +1,8 @@
+namespace CyraRex
+{
+	public enum AdPlacement
+	{
+		BottomCenter,
+		ShopBanner
+	}
+}

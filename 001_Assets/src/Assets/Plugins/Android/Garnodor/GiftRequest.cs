@@ -1,0 +1,11 @@
+namespace CyraRex
+{
+	public class GiftRequest
+	{
+		public string ID;
+		public string PayLoad;
+		public int Type;
+		public string SenderName;
+		public string SenderIconURI;
+	}
+}

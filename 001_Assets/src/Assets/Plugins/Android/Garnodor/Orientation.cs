@@ -1,0 +1,10 @@
+namespace CyraRex
+{
+	public enum Orientation
+	{
+		Rotation0,
+		Rotation90,
+		Rotation180,
+		Rotation270
+	}
+}

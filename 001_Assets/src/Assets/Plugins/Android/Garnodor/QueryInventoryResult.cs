@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace CyraRex
+{
+	public class QueryInventoryResult
+	{
+		public List<Purchase> purchases;
+		public List<SkuInfo> skus;
+	}
+}

@@ -1,0 +1,7 @@
+namespace CyraRex
+{
+	public class Quest
+	{
+		public string questId;
+	}
+}

@@ -1,0 +1,7 @@
+namespace CyraRex
+{
+	public class QuestMilestone
+	{
+		public string rewardData;
+	}
+}

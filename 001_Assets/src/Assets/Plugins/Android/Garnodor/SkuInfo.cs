@@ -1,0 +1,11 @@
+namespace CyraRex
+{
+	public class SkuInfo
+	{
+		public string productId;
+		public string title;
+		public string price;
+		public string price_currency_code;
+		public long price_amount_micros;
+	}
+}

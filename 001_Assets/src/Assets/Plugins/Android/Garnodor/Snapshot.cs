@@ -1,0 +1,7 @@
+namespace CyraRex
+{
+	public class Snapshot
+	{
+		public byte[] Data;
+	}
+}

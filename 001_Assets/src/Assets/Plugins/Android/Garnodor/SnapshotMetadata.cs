@@ -1,0 +1,7 @@
+namespace CyraRex
+{
+	public class SnapshotMetadata
+	{
+		public string Name;
+	}
+}

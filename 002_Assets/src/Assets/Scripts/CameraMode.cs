@@ -1,0 +1,3 @@
+public enum CameraMode {
+	NONE, BACK, HOOD, FRONT, TOP, BIRDS, NORMAL
+}

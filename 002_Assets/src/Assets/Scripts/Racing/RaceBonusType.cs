@@ -1,0 +1,3 @@
+public enum RaceBonusType {
+	None, WhenFinishInTime, WhenDoNotCrash, WhenNotUseNitro
+}

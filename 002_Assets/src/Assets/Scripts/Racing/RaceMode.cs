@@ -1,0 +1,3 @@
+public enum RaceMode {
+	Normal, Timed, Elimination, NoCrash, NoNitro, NoTraffic, Boss
+}

@@ -1,0 +1,3 @@
+public enum RacingType {
+	NormalRacing, CampaignRacing, DailyRacing, Customized, RESPECTIVE
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class StoredTransaction {
+	public int coins;
+	public DateTime date;
+	public CoinTransactionType transactionType;
+}

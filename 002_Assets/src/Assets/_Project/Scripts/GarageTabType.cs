@@ -1,0 +1,3 @@
+public enum GarageTabType {
+	Color, Tires, Decal, Upgrades
+}

@@ -1,0 +1,3 @@
+public enum GameStatus {
+	STARTING, INGAME, PAUSED, GAMEOVER
+}

@@ -1,0 +1,3 @@
+public enum DashboardType {
+	Speed, Rpm, Gear, Distance
+}

@@ -1,0 +1,3 @@
+public enum IndicatorType {
+	Analog, Digital, Bar
+}

@@ -1,0 +1,3 @@
+public enum FreeOfferType {
+	SIGNIN, FBLIKE, TWITTER, RATE, MAIL, APP
+}

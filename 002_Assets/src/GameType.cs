@@ -1,0 +1,3 @@
+public enum GameType {
+	Racing, Missions, Police, Customizable, Multiplayer, Challenge, FreeRoam
+}

@@ -1,0 +1,3 @@
+public enum LaneType {
+	Oneway, Twoway
+}

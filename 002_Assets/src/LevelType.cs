@@ -1,0 +1,3 @@
+public enum LevelType {
+	Village, Desert, Winter, City, Winter2, City2, Suburb
+}

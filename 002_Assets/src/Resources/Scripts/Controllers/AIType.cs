@@ -1,0 +1,3 @@
+public enum AIType {
+	NORMAL, LONG, SPORT, RACER, POLICE
+}

@@ -1,0 +1,77 @@
+namespace I2.Loc {
+	public static class ScriptLocalization {
+		public static string Get(string Term, bool FixForRTL = true) { return LocalizationManager.GetTranslation(Term); }
+
+		public static string Level { get { return Get("Level"); } }
+		public static string addtext { get { return Get("addtext"); } }
+		public static string areyousuretorestart { get { return Get("areyousuretorestart"); } }
+		public static string askforreview { get { return Get("askforreview"); } }
+		public static string askforreviewtitle { get { return Get("askforreviewtitle"); } }
+		public static string bigprize { get { return Get("bigprize"); } }
+		public static string bonus_coin { get { return Get("bonus_coin"); } }
+		public static string bonus_ticket { get { return Get("bonus_ticket"); } }
+		public static string buy { get { return Get("buy"); } }
+		public static string cancel { get { return Get("cancel"); } }
+		public static string carwonwithquest { get { return Get("carwonwithquest"); } }
+		public static string coinsadded { get { return Get("coinsadded"); } }
+		public static string coinsaddedforquest { get { return Get("coinsaddedforquest"); } }
+		public static string congratulations { get { return Get("congratulations"); } }
+		public static string connectionlost { get { return Get("connectionlost"); } }
+		public static string discount { get { return Get("discount"); } }
+		public static string distance { get { return Get("distance"); } }
+		public static string done { get { return Get("done"); } }
+		public static string download { get { return Get("download"); } }
+		public static string eliminated { get { return Get("eliminated"); } }
+		public static string error { get { return Get("error"); } }
+		public static string everythingwillbedeleted { get { return Get("everythingwillbedeleted"); } }
+		public static string featureQuestsDescription { get { return Get("featureQuestsDescription"); } }
+		public static string featureQuestsTitle { get { return Get("featureQuestsTitle"); } }
+		public static string firstwhoreachdistance { get { return Get("firstwhoreachdistance"); } }
+		public static string firstwhoreachscore { get { return Get("firstwhoreachscore"); } }
+		public static string freecar { get { return Get("freecar"); } }
+		public static string freecardescription { get { return Get("freecardescription"); } }
+		public static string freecoins { get { return Get("freecoins"); } }
+		public static string gainmultiplier { get { return Get("gainmultiplier"); } }
+		public static string go { get { return Get("go"); } }
+		public static string invitesubject { get { return Get("invitesubject"); } }
+		public static string invitetext { get { return Get("invitetext"); } }
+		public static string lanesettings { get { return Get("lanesettings"); } }
+		public static string multiplayer { get { return Get("multiplayer"); } }
+		public static string multiplayer_servererror { get { return Get("multiplayer_servererror"); } }
+		public static string multiplayerfriendsoon { get { return Get("multiplayerfriendsoon"); } }
+		public static string multiplayergametype { get { return Get("multiplayergametype"); } }
+		public static string newversiondescription { get { return Get("newversiondescription"); } }
+		public static string newversiontitle { get { return Get("newversiontitle"); } }
+		public static string no { get { return Get("no"); } }
+		public static string notenoughcoinsforitem { get { return Get("notenoughcoinsforitem"); } }
+		public static string notenoughcoinsforroom { get { return Get("notenoughcoinsforroom"); } }
+		public static string notenoughcoinsforupgrade { get { return Get("notenoughcoinsforupgrade"); } }
+		public static string noticketsleft { get { return Get("noticketsleft"); } }
+		public static string ok { get { return Get("ok"); } }
+		public static string opponentrejected { get { return Get("opponentrejected"); } }
+		public static string payment_failed { get { return Get("payment_failed"); } }
+		public static string payment_notready { get { return Get("payment_notready"); } }
+		public static string pleaseconfirm { get { return Get("pleaseconfirm"); } }
+		public static string pleasemakesuredownload { get { return Get("pleasemakesuredownload"); } }
+		public static string pleasewaitopponent { get { return Get("pleasewaitopponent"); } }
+		public static string pushfreeticket { get { return Get("pushfreeticket"); } }
+		public static string pushmessage { get { return Get("pushmessage"); } }
+		public static string pushmessage1 { get { return Get("pushmessage1"); } }
+		public static string racesettings { get { return Get("racesettings"); } }
+		public static string rematch { get { return Get("rematch"); } }
+		public static string rematchoffer { get { return Get("rematchoffer"); } }
+		public static string reset { get { return Get("reset"); } }
+		public static string roomnotunlocked { get { return Get("roomnotunlocked"); } }
+		public static string roomnotunlockedshort { get { return Get("roomnotunlockedshort"); } }
+		public static string seconds { get { return Get("seconds"); } }
+		public static string thankyou { get { return Get("thankyou"); } }
+		public static string ticketwonwithquest { get { return Get("ticketwonwithquest"); } }
+		public static string time { get { return Get("time"); } }
+		public static string unknownerror { get { return Get("unknownerror"); } }
+		public static string verysoon { get { return Get("verysoon"); } }
+		public static string warning { get { return Get("warning"); } }
+		public static string wouldyoulikefreecoins { get { return Get("wouldyoulikefreecoins"); } }
+		public static string yes { get { return Get("yes"); } }
+		public static string youaredisconnected { get { return Get("youaredisconnected"); } }
+	}
+}

@@ -1,0 +1,3 @@
+public enum MultiPlayerRewardTypes {
+	COIN_PLUS, SILVER_CASE, GOLD_CASE
+}

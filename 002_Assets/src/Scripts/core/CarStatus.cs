@@ -1,0 +1,3 @@
+public enum CarStatus {
+	NORMAL, SMALL_HIT, BLINKING, CRASHED
+}

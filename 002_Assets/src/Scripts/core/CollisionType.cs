@@ -1,0 +1,3 @@
+public enum CollisionType : byte {
+	NONE, FRONT, BACK, LEFT, RIGHT
+}

@@ -1,0 +1,3 @@
+public enum SyncType {
+	ALL, SETTINGS, USER
+}

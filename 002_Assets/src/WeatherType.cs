@@ -1,0 +1,3 @@
+public enum WeatherType {
+	Day, Evening, Night, Standard
+}

@@ -1,0 +1,3 @@
+public enum ControlMode {
+	GYROSCOPE, BUTTONS, STEERING_WHEEL, JOYSTICK
+}

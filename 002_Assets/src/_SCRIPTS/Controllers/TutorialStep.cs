@@ -1,0 +1,3 @@
+public enum TutorialStep {
+	EMPTY, FRONTLIFT, NITRO, HIGHSPEED
+}
