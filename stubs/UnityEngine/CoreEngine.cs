@@ -173,7 +173,7 @@ namespace UnityEngine
 			return null;
 		}
 
-		internal static bool IsEngineType(Type t) { return t.Assembly == typeof(Engine).Assembly; }
+		internal static bool IsEngineType(Type t) { return t.Assembly == typeof(Engine).Assembly || t.Assembly.GetName().Name == "Stubs"; }
 
 		internal static Component ReplaceTransform(GameObject g, Type type)
 		{

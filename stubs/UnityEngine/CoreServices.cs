@@ -176,6 +176,7 @@ namespace UnityEngine
 		public WWW(string url, WWWForm form)
 		{
 			this.url = url;
+			Debug.Log("WWW " + (form == null ? "GET " : "POST ") + url);
 			string target = url;
 			string baseUrl = Environment.GetEnvironmentVariable("WWW_BASE_URL");
 			if (!string.IsNullOrEmpty(baseUrl)) {
