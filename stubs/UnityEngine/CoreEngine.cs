@@ -63,7 +63,8 @@ namespace UnityEngine
 				if (i.at > Time.time || !invokes.Contains(i)) continue;
 				if (!i.owner) { invokes.Remove(i); continue; }
 				if (i.repeat > 0) i.at += i.repeat; else invokes.Remove(i);
-				Call(i.owner, i.method, null);
+				object r = Call(i.owner, i.method, null);
+				if (r is IEnumerator) StartCoroutine(i.owner, (IEnumerator)r);
 			}
 			RunCoroutines(false);
 			Message("LateUpdate");
