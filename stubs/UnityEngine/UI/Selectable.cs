@@ -67,6 +67,10 @@ namespace UnityEngine.UI {
 	}
 
 	public class InputField : Selectable {
+		[Serializable]
+		public class SubmitEvent : UnityEvent<string> { }
+
 		public string text = "";
+		public SubmitEvent onEndEdit = new SubmitEvent();
 	}
 }

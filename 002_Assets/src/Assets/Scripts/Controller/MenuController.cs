@@ -141,7 +141,7 @@ public class MenuController : MonoBehaviour
         }
         else if(ApplicationController.shouldForwardToRooms && MultiplayerConnection.isConnected)
         {
-            
+            MultiPlayerRoomsController.instance.Display();
         }
         else
         {

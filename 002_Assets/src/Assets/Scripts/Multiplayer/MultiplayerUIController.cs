@@ -307,8 +307,6 @@ public class MultiPlayerUIController : MonoBehaviour
     }
     public void endRacing(RaceState state)
     {
-		if (GameController.gameStatus == GameStatus.GAMEOVER) return;
-
 		for (int i = 0; i < racerCursors.Length; i++)
 		{
 			if (!racerCursors[i].raceEnded)
@@ -358,7 +356,7 @@ public class MultiPlayerUIController : MonoBehaviour
 	#region raceEnd
 	public void displayRaceEnd()
 	{
-		displayRaceEndDelayed();
+		Invoke("displayRaceEndDelayed", 1f);
 	}
 
 	public void displayRaceEndDelayed()
