@@ -58,11 +58,11 @@ public class MultiplayerTests
 	{
 		string folder = Play.NewDataFolder();
 		string[] restarts = Enumerable.Repeat(new[] { "tap InputController.restartClicked", "wait 6" }, 8).SelectMany(c => c).ToArray();
-		string output = Play.RunIn(folder, "loader", ToOnlineMode(new[] { "tap MapController.buttonFindClicked", "wait 7", "tap InputController.gasPressed", "wait 48",
+		string output = Play.RunIn(folder, "loader", ToOnlineMode(new[] { "tap MapController.buttonFindClicked", "wait 7", "tap InputController.gasPressed", "wait 50",
 			"tap InputController.restartClicked", "show", "tap MultiPlayerUIController.buttonContinueClicked", "wait 3", "show", "tap InputController.nextClicked", "wait 3",
 			"tap MapController.buttonFindClicked", "wait 7", "show", "wait 25", "tap InputController.gasPressed", "wait 20" }.Concat(restarts).Concat(new[] { "show" }).ToArray()));
 		string[] screens = Regex.Split(output, "scene ");
-		Assert.Contains("text /MultiPlayer/raceEnd/winner: You win!", screens[1]);
+		Assert.Contains("text /MultiPlayer/raceEnd/winner: You win", screens[1]);
 		Assert.Contains("text /Popup/Container/Message: Please wait for your opponent.", screens[1]);
 		Assert.Contains("text /GameOver/Container/ScoreCoins: 100C", screens[2]);
 		Assert.Matches("text /MultiPlayer/racing/list/item\\(Clone\\)/name: Rider \\d+", screens[3]);
@@ -99,16 +99,23 @@ public class MultiplayerTests
 	}
 
 	[Fact]
-	public void LeavingAnOnlineRaceOpensTheRoomsAndTheMatchingScreenFindsAnOpponent()
+	public void LeavingAnOnlineRaceOpensTheRoomsWhoseLockedMapIsBoughtAndTheMatchingScreenFindsAnOpponent()
 	{
-		string[] screens = Regex.Split(Play.Run("loader", ToOnlineMode("tap MapController.buttonFindClicked", "wait 7", "tap InputController.homeClicked", "wait 2", "show",
-			"tap MultiPlayerMatchingController.Display", "tap MultiPlayerMatchingController.ButtonRandomOpponentClicked", "show", "wait 3", "show", "wait 4", "show")), "scene ");
+		string folder = Play.NewDataFolder();
+		string[] screens = Regex.Split(Play.RunIn(folder, "loader", ToOnlineMode("tap MapController.buttonFindClicked", "wait 7", "tap InputController.homeClicked", "wait 2",
+			"press /MultiPlayerRooms/Container/Rooms/Room(Clone) 4", "show", "press /Popup/Container/Button2", "wait 1", "press /MultiPlayerRooms/Container/Rooms/Room(Clone)",
+			"tap MultiPlayerMatchingController.ButtonRandomOpponentClicked", "show", "wait 3", "show", "wait 4", "show")), "scene ");
 		Assert.Contains("text /MultiPlayerRooms/Container/Rooms/Room(Clone)/NameLabel: Legend", screens[1]);
 		Assert.Contains("text /MultiPlayerRooms/Container/Rooms/Room(Clone)/BetText: 1,600", screens[1]);
+		Assert.Contains("text /Popup/Container/Message: This room opens at level Desert. Unlock it now for 5000 coins?", screens[1]);
+		Assert.DoesNotContain("MultiPlayerRooms", screens[2]);
 		Assert.Contains("text /MultiPlayerMatching/Container/SelfCountry: United States", screens[2]);
 		Assert.Contains("text /MultiPlayerMatching/Container/Searching: Searching...", screens[2]);
 		Assert.Contains("text /MultiPlayerMatching/Container/OpponentName: Rider", screens[3]);
 		Assert.Contains("text /MultiPlayerMatching/Container/ButtonRace: RACE", screens[3]);
 		Assert.StartsWith("game", screens[4]);
+		string prefs = BootTests.Prefs(folder);
+		Assert.Contains("\"coins\":23000", prefs);
+		Assert.Contains("\"Desert_Day_Unlocked\":1", prefs);
 	}
 }

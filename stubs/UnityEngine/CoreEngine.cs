@@ -67,6 +67,7 @@ namespace UnityEngine
 				if (r is IEnumerator) StartCoroutine(i.owner, (IEnumerator)r);
 			}
 			RunCoroutines(false);
+			Triggers();
 			Message("LateUpdate");
 			GUI.BeginFrame();
 			Message("OnGUI");
@@ -77,6 +78,23 @@ namespace UnityEngine
 			doomed.Clear();
 			PlayerPrefs.Flush();
 			if (pendingScene != null) LoadSceneNow(pendingScene);
+		}
+
+		static HashSet<KeyValuePair<BoxCollider2D, BoxCollider2D>> touching = new HashSet<KeyValuePair<BoxCollider2D, BoxCollider2D>>();
+
+		static void Triggers()
+		{
+			BoxCollider2D[] boxes = FindObjects(typeof(BoxCollider2D)).Cast<BoxCollider2D>().Where(b => b.enabled).ToArray();
+			foreach (BoxCollider2D a in boxes)
+				foreach (BoxCollider2D b in boxes) {
+					if (a.GetInstanceID() >= b.GetInstanceID() || !(a.isTrigger || b.isTrigger)) continue;
+					KeyValuePair<BoxCollider2D, BoxCollider2D> pair = new KeyValuePair<BoxCollider2D, BoxCollider2D>(a, b);
+					bool now = a.box.Overlaps(b.box);
+					if (now == touching.Contains(pair)) continue;
+					if (now) touching.Add(pair); else touching.Remove(pair);
+					Send(a.gameObject, now ? "OnTriggerEnter2D" : "OnTriggerExit2D", b, true);
+					Send(b.gameObject, now ? "OnTriggerEnter2D" : "OnTriggerExit2D", a, true);
+				}
 		}
 
 		static IEnumerable<MonoBehaviour> Behaviours()

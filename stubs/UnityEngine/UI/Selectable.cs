@@ -28,6 +28,7 @@ namespace UnityEngine.UI {
 			set {
 				if (on == value) return;
 				on = value;
+				if (Engine.building) return;
 				if (on && group != null) group.NotifyToggleOn(this);
 				onValueChanged.Invoke(on);
 			}
@@ -61,7 +62,7 @@ namespace UnityEngine.UI {
 				float clamped = Mathf.Clamp(value, minValue, max);
 				if (clamped == current) return;
 				current = clamped;
-				onValueChanged.Invoke(current);
+				if (!Engine.building) onValueChanged.Invoke(current);
 			}
 		}
 	}
