@@ -15,6 +15,13 @@ public class BonusTests
 		return folder;
 	}
 
+	static void AssertPrizePaid(string output, string show, string caseName, int tickets)
+	{
+		Match won = Regex.Match(output, caseName + @"CaseOpen:Won:(COIN|TICKET) (\d+)");
+		int amount = int.Parse(won.Groups[2].Value);
+		Assert.Contains(won.Groups[1].Value == "COIN" ? "TopBar/Coins: " + (28000 + amount).ToString("N0") : "TopBar/Tickets: " + (tickets + amount), show);
+	}
+
 	[Fact]
 	public void DailyLoginBonusPaysTodaysCoinsOnceThenWaitsForTomorrow()
 	{
@@ -87,17 +94,20 @@ public class BonusTests
 	}
 
 	[Fact]
-	public void MiniGameSpendsATicketOnAStandardCaseAndPremiumCaseIsUnpaid()
+	public void MiniGameSpendsATicketOnAStandardCaseSpinsToThePrizeAndPaysItAndPremiumCaseIsUnpaid()
 	{
 		string output = Play.Run("loader", BootTests.ThroughScenario(
 			"tap MenuController.buttonBonusGameClicked", "tap MiniGameController.buttonPremiumCaseClicked", "show", "tap PopupController.buttonCloseClicked",
-			"tap MiniGameController.buttonStandartCaseClicked", "wait 1", "show"));
+			"tap MiniGameController.buttonStandartCaseClicked", "wait 1", "show", "wait 20", "show", "tap MiniGameController.buttonBackClicked", "show"));
 		string[] shows = StoreTests.Shows(output);
 		Assert.Contains("text /MiniGameController/container/standartPieces/s3/text: 5,000", shows[0]);
 		Assert.Contains("text /MiniGameController/container/premiumCaseBuyButton/price: Buy $0.99", shows[0]);
 		Assert.Contains("text /Popup/Container/Message: Payment failed: User canceled.", shows[0]);
-		Assert.Contains("StandartCaseOpen:Won:", output);
 		Assert.Contains("text /SharedMenus/TopBar/Tickets: 0", shows[1]);
+		Assert.Contains("text /SharedMenus/TopBar/Coins: 28,000", shows[1]);
+		AssertPrizePaid(output, shows[2], "Standart", 0);
+		Assert.Contains("open MiniGameController", shows[2]);
+		Assert.DoesNotContain("open MiniGameController", shows[3]);
 	}
 
 	[Fact]
@@ -118,7 +128,7 @@ public class BonusTests
 	{
 		string ready = Play.RunIn(WithPrefs("\"playerVipPoint\": 10"), "loader", BootTests.ThroughScenario(
 			"tap StoreController.display Coins", "show", "tap StoreController.display Vip", "show", "tap StoreController.hide True",
-			"tap MenuController.buttonBonusGameClicked", "show", "tap MiniGameController.buttonPremiumCaseClicked", "wait 1", "show"));
+			"tap MenuController.buttonBonusGameClicked", "show", "tap MiniGameController.buttonPremiumCaseClicked", "wait 22", "show"));
 		string waiting = Play.RunIn(WithPrefs("\"playerVipPoint\": 10, \"nextFreePremiumCaseDate\": \"" + DateTime.Now.AddHours(5).ToString() + "\""), "loader",
 			BootTests.ThroughScenario("tap MenuController.buttonBonusGameClicked", "show"));
 		string[] shows = StoreTests.Shows(ready);
@@ -126,7 +136,7 @@ public class BonusTests
 		Assert.Contains("text /StoreController/container/vipTab/vipPoint: 10", shows[1]);
 		Assert.Contains("text /MiniGameController/container/premiumCaseFreeButton/label: FREE", shows[2]);
 		Assert.DoesNotContain("premiumCaseBuyButton", shows[2]);
-		Assert.Contains("PremiumCaseOpen:Won:", ready);
+		AssertPrizePaid(ready, shows[3], "Premium", 1);
 		Assert.DoesNotContain("open PopupController", ready);
 		Assert.Matches(new Regex(@"premiumCaseTimer/time: 04:59:\d\d"), waiting);
 		Assert.Contains("premiumCaseBuyButton/price: Buy $0.99", waiting);

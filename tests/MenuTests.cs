@@ -44,7 +44,7 @@ public class MenuTests
 		for (int launch = 2; launch < 5; launch++) Play.RunIn(folder, "loader", "quit");
 		string output = Play.RunIn(folder, "loader", "wait 2", "show",
 			"tap HighlightController.buttonCloseClicked", "wait 1", "show",
-			"press /Popup/Container/Button1", "wait 1", "show",
+			"press /Popup/Container/Button1", "wait 1", "tap PromotionController.hide", "show",
 			"tap MenuController.buttonBackClicked", "show",
 			"tap MenuController.buttonBackClicked", "show");
 		string[] screens = output.Split("scene mainmenu");

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -11,18 +10,6 @@ public class MultiplayerTests
 	{
 		return BootTests.ThroughScenario("tap ProfileEditorController.nameChanged Bob", "tap ProfileEditorController.buttonOkClicked",
 			"tap MenuController.buttonGarageClicked", "tap GarageController.buttonNextClicked", "tap MapController.buttonMultiplayerClicked").Concat(commands).ToArray();
-	}
-
-	static string RunWithServerDown(string folder, params string[] commands)
-	{
-		FieldInfo server = typeof(Play).GetField("server", BindingFlags.NonPublic | BindingFlags.Static);
-		object up = server.GetValue(null);
-		server.SetValue(null, new RacingServer(1));
-		try {
-			return Play.RunIn(folder, "loader", commands);
-		} finally {
-			server.SetValue(null, up);
-		}
 	}
 
 	[Fact]
@@ -46,7 +33,7 @@ public class MultiplayerTests
 	{
 		string folder = Play.NewDataFolder();
 		Play.RunIn(folder, "loader", BootTests.ThroughScenario());
-		string output = RunWithServerDown(folder, "wait 2", "tap MenuController.buttonGarageClicked", "tap GarageController.buttonNextClicked",
+		string output = Play.RunOffline(folder, "loader", "wait 2", "tap MenuController.buttonGarageClicked", "tap GarageController.buttonNextClicked",
 			"tap MapController.buttonMultiplayerClicked", "tap MapController.buttonFindClicked", "wait 5", "show");
 		Assert.Contains("text /Map/container/roomInfo/title: Rookie", output);
 		Assert.Contains("text /Popup/Container/Message: The game server can't be reached. Please try again later.", output);

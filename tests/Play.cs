@@ -30,6 +30,16 @@ public static class Play
 				server.Start();
 			}
 		}
+		return Launch(dataFolder, scene, server.baseAddress, commands);
+	}
+
+	public static string RunOffline(string dataFolder, string scene, params string[] commands)
+	{
+		return Launch(dataFolder, scene, "http://127.0.0.1:1/", commands);
+	}
+
+	static string Launch(string dataFolder, string scene, string serverAddress, string[] commands)
+	{
 		ProcessStartInfo start = new ProcessStartInfo("dotnet", "Player.dll " + scene) {
 			WorkingDirectory = AppContext.BaseDirectory,
 			RedirectStandardInput = true,
@@ -38,7 +48,7 @@ public static class Play
 			UseShellExecute = false
 		};
 		start.Environment["UNITY_PERSISTENT_DATA_PATH"] = dataFolder;
-		start.Environment["WWW_BASE_URL"] = server.baseAddress;
+		start.Environment["WWW_BASE_URL"] = serverAddress;
 		using (Process p = Process.Start(start)) {
 			var stderr = p.StandardError.ReadToEndAsync();
 			foreach (string c in commands) p.StandardInput.WriteLine(c);

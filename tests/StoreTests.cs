@@ -41,6 +41,8 @@ public class StoreTests
 		Assert.Contains("text /Popup/Container/Button2/Label: Yes", shows[0]);
 		Assert.Contains("text /StoreController/container/freeTab/offers/FreeOffer(Clone)/coins: 500", shows[1]);
 		Assert.Contains("text /StoreController/container/freeTab/offers/FreeOffer(Clone)/coins: 1,000", shows[1]);
+		Assert.Contains("text /StoreController/container/freeTab/offers/FreeOffer(Clone)/title: Sign in", shows[1]);
+		Assert.Contains("text /StoreController/container/freeTab/offers/FreeOffer(Clone)/title: Rate us", shows[1]);
 		Assert.Contains("text /Popup/Container/Message: The coins have been added to your account.", shows[2]);
 		Assert.Contains("text /SharedMenus/TopBar/Coins: 29,000", shows[2]);
 		Assert.DoesNotContain("FreeOffer(Clone)/coins: 1,000", shows[2]);
@@ -52,10 +54,15 @@ public class StoreTests
 	public void PromotionIsFetchedOnceItsBuyIsUnpaidAndClosingMarksItShown()
 	{
 		string folder = BonusTests.WithPrefs(BonusTests.namedPlayer);
-		string first = Play.RunIn(folder, "loader", "wait 2", "tap PromotionController.buttonBuyClicked", "show", "tap PromotionController.hide");
+		string first = Play.RunIn(folder, "loader", "wait 2", "tap PromotionController.buttonBuyClicked", "show", "tap PopupController.buttonCloseClicked", "tap PromotionController.hide", "show");
+		string[] shows = Shows(first);
 		Assert.Contains("WWW GET http://racing-server.example/promotion.png", first);
-		Assert.Contains("text /Popup/Container/Message: User canceled.", first);
-		Assert.Contains("text /SharedMenus/TopBar/Coins: 28,000", first);
+		Assert.Contains("open PromotionController", shows[0]);
+		Assert.Contains("text /PromotionController/container/oldPrice: $3.99", shows[0]);
+		Assert.Matches(new Regex(@"text /PromotionController/container/timeLeft: 59:[0-5]\d"), shows[0]);
+		Assert.Contains("text /Popup/Container/Message: User canceled.", shows[0]);
+		Assert.Contains("text /SharedMenus/TopBar/Coins: 28,000", shows[0]);
+		Assert.DoesNotContain("open PromotionController", shows[1]);
 		Assert.Contains("\"isPromotionPromotedpromotion1\":1", BootTests.Prefs(folder));
 
 		string second = Play.RunIn(folder, "loader", "wait 2", "show");
@@ -65,12 +72,18 @@ public class StoreTests
 	[Fact]
 	public void StarterPackCountsDownAndItsBuyIsUnpaid()
 	{
-		string output = Play.Run("loader", BootTests.ThroughScenario("show", "tap StarterPackController.buttonBuyClicked", "show"));
+		string output = Play.Run("loader", BootTests.ThroughScenario("tap MenuController.buttonStarterPackClicked", "wait 1",
+			"tap StarterPackController.buttonBuyClicked", "show", "tap PopupController.buttonCloseClicked", "tap StarterPackController.buttonCloseClicked", "show"));
 		string[] shows = Shows(output);
-		Assert.Matches(new Regex(@"text /StarterPackController/iconTimeLeftLabel: 23:59:[0-5]\d"), shows[0]);
-		Assert.Contains("text /Popup/Container/Message: User canceled.", shows[1]);
-		Assert.Contains("text /SharedMenus/TopBar/Coins: 28,000", shows[1]);
-		Assert.Contains("text /SharedMenus/TopBar/Tickets: 1", shows[1]);
+		Assert.Contains("open StarterPackController", shows[0]);
+		Assert.Contains("text /StarterPackController/container/coins: 10,000 coins", shows[0]);
+		Assert.Contains("text /StarterPackController/container/tickets: 10 tickets", shows[0]);
+		Assert.Matches(new Regex(@"text /StarterPackController/container/timeLeft: (23:59:[0-5]\d|24:00:00)"), shows[0]);
+		Assert.Contains("text /Popup/Container/Message: User canceled.", shows[0]);
+		Assert.Contains("text /SharedMenus/TopBar/Coins: 28,000", shows[0]);
+		Assert.Contains("text /SharedMenus/TopBar/Tickets: 1", shows[0]);
+		Assert.DoesNotContain("open StarterPackController", shows[1]);
+		Assert.Matches(new Regex(@"text /StarterPackController/iconTimeLeftLabel: (23:59:[0-5]\d|24:00:00)"), shows[1]);
 	}
 
 	[Fact]

@@ -46,7 +46,7 @@ public class GoTweenConfig {
 
 public class GoTween {
 	private float duration;
-	private float elapsed;
+	private float start = Time.time;
 	private GoEaseType easeType;
 	private List<Action<float>> properties;
 
@@ -56,8 +56,8 @@ public class GoTween {
 		properties = config.properties.ConvertAll(property => property(target));
 	}
 
-	internal bool update(float deltaTime) {
-		elapsed += deltaTime;
+	internal bool update() {
+		float elapsed = Time.time - start;
 		float k = elapsed >= duration ? 1f : ease(elapsed / duration);
 		properties.ForEach(property => property(k));
 		return elapsed >= duration;
@@ -90,6 +90,6 @@ public class Go : MonoBehaviour {
 	}
 
 	void Update() {
-		tweens.RemoveAll(tween => tween.update(Time.deltaTime));
+		tweens.RemoveAll(tween => tween.update());
 	}
 }

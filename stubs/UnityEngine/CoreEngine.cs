@@ -13,6 +13,7 @@ namespace UnityEngine
 		internal static List<GameObject> objects = new List<GameObject>();
 		internal static List<Invocation> invokes = new List<Invocation>();
 		static List<Coroutine> coroutines = new List<Coroutine>();
+		static List<MonoBehaviour> starting = new List<MonoBehaviour>();
 		static List<KeyValuePair<Object, float>> delayed = new List<KeyValuePair<Object, float>>();
 		static List<Object> doomed = new List<Object>();
 		static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
@@ -26,7 +27,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (GameObject g in objects.ToArray()) DestroyNow(g);
-			objects.Clear(); invokes.Clear(); coroutines.Clear(); delayed.Clear(); doomed.Clear();
+			objects.Clear(); invokes.Clear(); coroutines.Clear(); delayed.Clear(); doomed.Clear(); starting.Clear();
 			pendingScene = null; quitRequested = false;
 			Time.Reset();
 		}
@@ -52,12 +53,14 @@ namespace UnityEngine
 		{
 			Input.BeginFrame();
 			Time.Advance();
-			foreach (MonoBehaviour b in Behaviours()) {
-				if (b.started || !b.awoken || !b.isActiveAndEnabled) continue;
+			for (int i = 0; i < starting.Count; i++) {
+				MonoBehaviour b = starting[i];
+				if (b.started || b.destroyed || !b.isActiveAndEnabled) continue;
 				b.started = true;
 				object r = Call(b, "Start", null);
 				if (r is IEnumerator) StartCoroutine(b, (IEnumerator)r);
 			}
+			starting.RemoveAll(b => b.started || b.destroyed);
 			Message("Update");
 			foreach (Invocation i in invokes.ToArray()) {
 				if (i.at > Time.time || !invokes.Contains(i)) continue;
@@ -154,7 +157,10 @@ namespace UnityEngine
 		{
 			if (!(c is MonoBehaviour) || c.destroyed) return;
 			if (!c.awoken) { c.awoken = true; Call(c, "Awake", null); }
-			if (((Behaviour)c).isEnabled && c.go.activeInHierarchy && !c.destroyed) Call(c, "OnEnable", null);
+			if (((Behaviour)c).isEnabled && c.go.activeInHierarchy && !c.destroyed) {
+				Call(c, "OnEnable", null);
+				if (!c.started) starting.Add((MonoBehaviour)c);
+			}
 		}
 
 		public static void Activate(IEnumerable<GameObject> built)
