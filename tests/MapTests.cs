@@ -13,11 +13,16 @@ public class MapTests
 	{
 		string folder = Play.NewDataFolder();
 		string output = Play.RunIn(folder, "loader", ToMap("show", "press /Map/container/modes/Multiplayer", "show",
+			"press /Map/container/map/Village/101", "show", "press /Map/container/map/Village/102", "show",
 			"press /Map/container/map/Village/1", "show", "tap MapController.buttonGoRaceList", "show", "tap MapController.gotoRace", "show", "wait 3", "show"));
 		Assert.Contains("text /Map/container/title: Village", output);
 		Assert.Contains("text /Map/container/races/title: Village Crew", output);
 		Assert.Contains("text /Map/container/roomInfo/title: Rookie", output);
 		Assert.Contains("text /Map/container/roomInfo/prize: 100", output);
+		Assert.Contains("text /Map/container/roomInfo/title: Street", output);
+		Assert.Contains("text /Map/container/roomInfo/prize: 200", output);
+		Assert.Contains("text /Map/container/roomInfo/distance: 2 KM", output);
+		Assert.Contains("text /Map/container/roomInfo/lockedLabel: Requires VIP 1", output);
 		Assert.Contains("text /Map/container/raceInfo/mode: 2. Time Trial", output);
 		Assert.Contains("text /Map/container/raceInfo/locked: Locked", output);
 		Assert.Contains("text /Map/container/raceInfo/mode: 1. Race", output);

@@ -94,7 +94,7 @@ public class MultiplayerTests
 			"tap MultiPlayerMatchingController.ButtonRandomOpponentClicked", "show", "wait 3", "show", "wait 4", "show")), "scene ");
 		Assert.Contains("text /MultiPlayerRooms/Container/Rooms/Room(Clone)/NameLabel: Legend", screens[1]);
 		Assert.Contains("text /MultiPlayerRooms/Container/Rooms/Room(Clone)/BetText: 1,600", screens[1]);
-		Assert.Contains("text /Popup/Container/Message: This room opens at level Desert. Unlock it now for 5000 coins?", screens[1]);
+		Assert.Contains("text /Popup/Container/Message: This room is on the Desert map. Unlock Desert now for 5000 coins?", screens[1]);
 		Assert.DoesNotContain("MultiPlayerRooms", screens[2]);
 		Assert.Contains("text /MultiPlayerMatching/Container/SelfCountry: United States", screens[2]);
 		Assert.Contains("text /MultiPlayerMatching/Container/Searching: Searching...", screens[2]);
