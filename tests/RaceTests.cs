@@ -56,6 +56,7 @@ public class RaceTests
 		Assert.Contains("open GameOverController", output);
 		Assert.True(Number(output, "text /GameOver/Container/NearPass: ([0-9]+)") > 0);
 		Assert.True(Number(output, "text /GameOver/Container/NearPassCoins: \\+([0-9,]+)C") > 0);
+		Assert.DoesNotContain("Exception", output);
 	}
 
 	[Fact]
@@ -80,6 +81,7 @@ public class RaceTests
 		Assert.Contains("progression event: Complete RacingVillage Race 1", second);
 		Assert.Contains("text /GameOver/Container/RaceBonusCoins: +300C", second);
 		Assert.Contains("\"Village_currentRace\":2", BootTests.Prefs(folder));
+		Assert.DoesNotContain("Exception", first + second);
 	}
 
 	[Fact]
@@ -96,6 +98,7 @@ public class RaceTests
 		Assert.Contains("text /Racing/Container/Title: 2. Elimination", elimination);
 		Assert.Contains("text /Racing/RaceEnd/Win: You win", elimination);
 		Assert.Contains("progression event: Complete", elimination);
+		Assert.DoesNotContain("Exception", output);
 	}
 
 	[Fact]
@@ -104,6 +107,7 @@ public class RaceTests
 		string output = Map(Folder(), Customized("nocrash").Concat(new[] { "key UpArrow down", "axis Horizontal 1", "wait 5", "show" }).ToArray());
 		Assert.Contains("text /Racing/RaceEnd/Lose: You lose", output);
 		Assert.Contains("progression event: Fail", output);
+		Assert.DoesNotContain("Exception", output);
 	}
 
 	[Fact]
@@ -117,6 +121,7 @@ public class RaceTests
 		Assert.True(Number(shows[2], "text /InGame/Container/Speed: ([0-9]+)") > 180);
 		Assert.Matches("text /Pause/Container/FrontLift: [1-9]\\.[0-9] sec", shows[3]);
 		Assert.Contains("text /InGame/Container/Speed: 30", shows[4]);
+		Assert.DoesNotContain("Exception", output);
 	}
 
 	[Fact]
@@ -142,6 +147,7 @@ public class RaceTests
 		Assert.Contains("Game Abandoned:Police:Game is not Over", output);
 		Assert.Contains("scene mainmenu", output);
 		Assert.Contains("\"cameraMode\":2", BootTests.Prefs(folder));
+		Assert.DoesNotContain("Exception", output);
 	}
 
 	[Fact]
@@ -161,6 +167,7 @@ public class RaceTests
 		Assert.DoesNotContain("open ExtraLifeUIController", shows[9]);
 		Assert.DoesNotContain("open GameOverController", shows[9]);
 		Assert.Contains("text /InGame/Container/Speed: ", shows[9]);
+		Assert.DoesNotContain("Exception", output);
 	}
 
 	[Fact]
@@ -183,5 +190,6 @@ public class RaceTests
 		Assert.InRange(Number(BootTests.Prefs(folder), "\"highscore\":([0-9]+)"), best - 1, best);
 		int paid = Regex.Matches(output, "Source Coin ([0-9]+) SINGLEPLAYER").Sum(m => int.Parse(m.Groups[1].Value));
 		Assert.Contains("text /SharedMenus/TopBar/Coins: " + (28000 + paid).ToString("N0", System.Globalization.CultureInfo.InvariantCulture), output);
+		Assert.DoesNotContain("Exception", output);
 	}
 }

@@ -30,11 +30,12 @@ public class StoreTests
 	}
 
 	[Fact]
-	public void FreeCoinsPromptLeadsToTheFreeOffersWhoseSignInPaysAndIsNotAskedAgain()
+	public void FreeOffersPaySignInAtOnceAndRateOnlyAfterOver5sAwayAndTheFreeCoinsPromptIsNotAskedAgain()
 	{
 		string output = Play.Run("loader", BootTests.ThroughScenario(
 			"tap StoreController.display Coins", "tap StoreController.hide False", "show", "press /Popup/Container/Button2", "show",
 			"press /StoreController/container/freeTab/offers/FreeOffer(Clone) 1", "wait 2", "show", "tap PopupController.buttonCloseClicked",
+			"press /StoreController/container/freeTab/offers/FreeOffer(Clone) 0", "away 2", "show", "away 10", "wait 2", "show", "tap PopupController.buttonCloseClicked",
 			"press /StoreController/container/tabs/coins", "tap StoreController.hide False", "show"));
 		string[] shows = Shows(output);
 		Assert.Contains("text /Popup/Container/Message: Would you like to earn free coins?", shows[0]);
@@ -46,8 +47,15 @@ public class StoreTests
 		Assert.Contains("text /Popup/Container/Message: The coins have been added to your account.", shows[2]);
 		Assert.Contains("text /SharedMenus/TopBar/Coins: 29,000", shows[2]);
 		Assert.DoesNotContain("FreeOffer(Clone)/coins: 1,000", shows[2]);
-		Assert.DoesNotContain("open StoreController", shows[3]);
+		Assert.Contains("OpenURL market://details?id=com.example.racingfevermoto", output);
 		Assert.DoesNotContain("open PopupController", shows[3]);
+		Assert.Contains("text /StoreController/container/freeTab/offers/FreeOffer(Clone)/title: Rate us", shows[3]);
+		Assert.Contains("text /SharedMenus/TopBar/Coins: 29,000", shows[3]);
+		Assert.Contains("text /Popup/Container/Title: Thank you!", shows[4]);
+		Assert.Contains("text /SharedMenus/TopBar/Coins: 29,500", shows[4]);
+		Assert.DoesNotContain("title: Rate us", shows[4]);
+		Assert.DoesNotContain("open StoreController", shows[5]);
+		Assert.DoesNotContain("open PopupController", shows[5]);
 	}
 
 	[Fact]

@@ -100,6 +100,13 @@ namespace UnityEngine
 				}
 		}
 
+		public static void Away(float seconds)
+		{
+			foreach (MonoBehaviour b in Behaviours()) if (b.isActiveAndEnabled) Call(b, "OnApplicationPause", true);
+			Time.realtimeSinceStartup += seconds;
+			foreach (MonoBehaviour b in Behaviours()) if (b.isActiveAndEnabled) Call(b, "OnApplicationPause", false);
+		}
+
 		static IEnumerable<MonoBehaviour> Behaviours()
 		{
 			return objects.ToArray().SelectMany(g => g.components.ToArray()).OfType<MonoBehaviour>();
