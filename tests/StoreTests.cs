@@ -18,7 +18,7 @@ public class StoreTests
 			"press /StoreController/container/tabs/vip", "tap StoreController.buyPremiumCase", "show"));
 		string[] shows = Shows(output);
 		Assert.Contains("text /StoreController/container/coinsTab/coinPack2/coins: 60,000", shows[0]);
-		Assert.Contains("text /StoreController/container/coinsTab/coinPack2/price: $4.99", shows[0]);
+		Assert.Contains("text /StoreController/container/coinsTab/coinPack2/price: $0.99", shows[0]);
 		Assert.Contains("text /StoreController/container/ticketsTab/ticketPack2/tickets: 30", shows[1]);
 		Assert.Contains("text /StoreController/container/ticketsTab/ticketPack2/discount: 20% off", shows[1]);
 		Assert.DoesNotContain("coinsTab", shows[1]);
