@@ -48,9 +48,9 @@ public class MapTests
 	{
 		string folder = Play.NewDataFolder();
 		string output = Play.RunIn(folder, "loader", ToMap("press /Map/container/modes/Customizable", "press /Map/container/customizable/try",
-			"press /Customize/container/laneSettings/twoWay", "show", "tap CustomizeUIController.policeRateChanged 2", "show",
+			"press /Customize/container/laneSettings/twoWay", "show", "press /Customize/container/policeRate/increase", "press /Customize/container/policeRate/increase", "show",
 			"tap CustomizeUIController.openModeSelect", "press /Customize/container/modes/elimination",
-			"tap CustomizeUIController.racerCountChanged 2", "tap CustomizeUIController.policeRateChanged 3", "press /Customize/container/weather/rain",
+			"press /Customize/container/racingSettings/racerCountRow/racerCount/increase", "press /Customize/container/policeRate/increase", "press /Customize/container/weather/rain",
 			"show", "tap CustomizeUIController.buttonStartClicked", "show"));
 		Assert.Contains("text /Map/container/customizable/vipLock: Requires VIP 5", output);
 		Assert.Contains("open CustomizeUIController", output);

@@ -57,6 +57,7 @@ public class MultiplayerTests
 		Assert.Contains("Sink Coin 100 MULTIPLAYERBET", output);
 		Assert.Equal(3, Regex.Matches(output, "MultiPlayer:Village:Started").Count);
 		Assert.Equal(3, Regex.Matches(output, "POST http://racing-server.example/cmd/findgame").Count);
+		Assert.Contains("POST http://racing-server.example/cmd/savegame", output);
 		string prefs = BootTests.Prefs(folder);
 		Assert.Contains("\"wins\":1", prefs);
 		Assert.Contains("\"multiplayerMap4WonCount\":1", prefs);
