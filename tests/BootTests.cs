@@ -60,7 +60,7 @@ public class BootTests
 			"tap GarnodorManager.questListLauncherClaimedRewardsForQuestMilestone {\"rewardData\":\"{\\\"coins\\\":300}\"}", "wait 2", "show",
 			"tap GarnodorManager.questListLauncherClaimedRewardsForQuestMilestone {\"rewardData\":\"{\\\"ticket\\\":4}\"}", "wait 2", "show",
 			"tap GarnodorManager.questListLauncherClaimedRewardsForQuestMilestone {\"rewardData\":\"{\\\"unlockCar\\\":\\\"ducati_panigale\\\"}\"}", "show",
-			"tap GarnodorManager.questListLauncherClaimedRewardsForQuestMilestone {\"rewardData\":\"{\\\"freeCar\\\":\\\"honda_cbr600rr\\\",\\\"freeDuration\\\":3600}\"}", "show"));
+			"tap GarnodorManager.questListLauncherClaimedRewardsForQuestMilestone {\"rewardData\":\"{\\\"freeCar\\\":\\\"honda_cbr600rr\\\",\\\"freeDuration\\\":3600}\"}", "show", "tap GarnodorManager.questCompleted {\"questId\":\"q1\"}"));
 		string[] screens = output.Split("scene mainmenu");
 		Assert.Contains("text /Popup/Container/Message: You got 2 free tickets!", screens[1]);
 		Assert.Contains("text /SharedMenus/TopBar/Tickets: 3", screens[1]);
@@ -71,6 +71,7 @@ public class BootTests
 		Assert.Contains("text /SharedMenus/TopBar/Tickets: 7", screens[5]);
 		Assert.Contains("text /Popup/Container/Message: You won a car by completing the quest!", screens[6]);
 		Assert.Contains("text /FreeCarPopup/Container/Description: Test drive: 1 hours left", screens[7]);
+		Assert.Contains("PGS: quest q1 state shown", screens[7]);
 		string prefs = Prefs(folder);
 		Assert.Contains("\"lastSelectedCarModel\":\"ducati_panigale\"", prefs);
 		Assert.Contains("\"carFree_kawasaki_ninja_zx10r\"", prefs);

@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 public class MenuTests
@@ -140,5 +141,18 @@ public class MenuTests
 		Assert.DoesNotContain("open FreeCarPopupController", screens[5]);
 		Assert.Contains("open ExitController", screens[6]);
 		Assert.DoesNotContain("open ExitController", screens[7]);
+	}
+
+	[Fact]
+	public void NewVersionInTheSyncedSettingsAsksToUpdateAtMostOnceAnHour()
+	{
+		string folder = Play.NewDataFolder();
+		Play.RunIn(folder, "loader", BootTests.ThroughScenario("tap ProfileEditorController.nameChanged Bob", "tap ProfileEditorController.buttonOkClicked"));
+		string prefs = Path.Combine(folder, "PlayerPrefs.json");
+		File.WriteAllText(prefs, File.ReadAllText(prefs).Replace("\\\"newVersion\\\":false", "\\\"newVersion\\\":true"));
+		string output = Play.RunOffline(folder, "loader", "wait 2", "show", "press /Popup/Container/Button2");
+		Assert.Contains("text /Popup/Container/Title: New version", output);
+		Assert.Contains("OpenURL market://details?id=com.example.motoracing", output);
+		Assert.DoesNotContain("New version", Play.RunOffline(folder, "loader", "wait 2", "show"));
 	}
 }

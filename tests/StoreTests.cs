@@ -101,7 +101,8 @@ public class StoreTests
 			"tap MenuController.buttonPlayCenterClicked", "show",
 			"tap PlayCenterController.buttonLoginClicked", "wait 2", "show",
 			"tap PlayCenterController.buttonSignoutClicked", "show",
-			"tap PlayCenterController.buttonHighScoresClicked", "show"));
+			"tap PlayCenterController.buttonHighScoresClicked", "show", "tap PlayCenterController.buttonAchievementsClicked",
+			"tap PlayCenterController.buttonQuestsClicked"));
 		string[] shows = Shows(output);
 		Assert.Contains("text /PlayCenterController/container/userName: ...", shows[0]);
 		Assert.Contains("text /PlayCenterController/container/login/label: Sign in", shows[0]);
@@ -111,5 +112,8 @@ public class StoreTests
 		Assert.Contains("text /PlayCenterController/container/login/label: Sign in", shows[2]);
 		Assert.Contains("text /PlayCenterController/container/signout/label: Sign out", shows[3]);
 		Assert.Contains("text /SharedMenus/TopBar/Coins: 29,000", shows[3]);
+		Assert.Contains("PGS: leaderboards shown", output);
+		Assert.Contains("PGS: achievements shown", output);
+		Assert.Contains("PGS: quest list shown", output);
 	}
 }

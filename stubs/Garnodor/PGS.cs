@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using com.unity3d.player;
 using Newtonsoft.Json;
+using UnityEngine;
 
 namespace mobi.garnodor.games {
 	public static class PGS {
@@ -34,15 +35,19 @@ namespace mobi.garnodor.games {
 		}
 
 		public static void showAchievements() {
+			Debug.Log("PGS: achievements shown");
 		}
 
 		public static void showLeaderboards() {
+			Debug.Log("PGS: leaderboards shown");
 		}
 
 		public static void showQuestList() {
+			Debug.Log("PGS: quest list shown");
 		}
 
 		public static void showStateChangedPopup(string questId) {
+			Debug.Log("PGS: quest " + questId + " state shown");
 		}
 
 		public static void unlockAchievement(string achievementId) {
