@@ -24,14 +24,6 @@ namespace UnityEngine
 
 		public static IEnumerable<GameObject> Objects { get { return objects.Where(g => !g.destroyed); } }
 
-		public static void Reset()
-		{
-			foreach (GameObject g in objects.ToArray()) DestroyNow(g);
-			objects.Clear(); invokes.Clear(); coroutines.Clear(); delayed.Clear(); doomed.Clear(); starting.Clear();
-			pendingScene = null; quitRequested = false;
-			Time.Reset();
-		}
-
 		public static void LoadScene(string name) { pendingScene = name; }
 
 		public static void LoadSceneNow(string name)
@@ -39,7 +31,6 @@ namespace UnityEngine
 			pendingScene = null;
 			foreach (GameObject g in objects.Where(o => o.transform.parent == null && !o.keep).ToArray()) DestroyNow(g);
 			Application.loadedLevelName = name;
-			Time.levelLoaded = Time.time;
 			if (sceneLoader != null) sceneLoader(name);
 		}
 
@@ -300,16 +291,15 @@ namespace UnityEngine
 			foreach (Coroutine c in coroutines.ToArray()) {
 				if (c.done || c.endOfFrame != endOfFrame) continue;
 				if (!c.owner) { c.done = true; coroutines.Remove(c); continue; }
-				if (c.resumeFrame > Time.frameCount || c.waitUntil > Time.time || c.waitUntilReal > Time.realtimeSinceStartup) continue;
+				if (c.resumeFrame > Time.frameCount || c.waitUntil > Time.time) continue;
 				if (c.waitingFor != null && !c.waitingFor.done) continue;
-				if (c.custom != null && c.custom.keepWaiting) continue;
 				Advance(c);
 			}
 		}
 
 		static void Advance(Coroutine co)
 		{
-			co.endOfFrame = false; co.waitingFor = null; co.custom = null; co.waitUntil = 0; co.waitUntilReal = 0;
+			co.endOfFrame = false; co.waitingFor = null; co.waitUntil = 0;
 			while (co.stack.Count > 0 && !co.done) {
 				IEnumerator top = co.stack.Peek();
 				bool more;
@@ -326,13 +316,11 @@ namespace UnityEngine
 					continue;
 				}
 				object y = top.Current;
-				if (y is IEnumerator && !(y is CustomYieldInstruction)) { co.stack.Push((IEnumerator)y); continue; }
+				if (y is IEnumerator) { co.stack.Push((IEnumerator)y); continue; }
 				co.resumeFrame = Time.frameCount + 1;
 				if (y is WaitForSeconds) co.waitUntil = Time.time + ((WaitForSeconds)y).seconds;
-				else if (y is WaitForSecondsRealtime) co.waitUntilReal = Time.realtimeSinceStartup + ((WaitForSecondsRealtime)y).seconds;
 				else if (y is WaitForEndOfFrame) { co.endOfFrame = true; co.resumeFrame = 0; }
 				else if (y is Coroutine) co.waitingFor = (Coroutine)y;
-				else if (y is CustomYieldInstruction) co.custom = (CustomYieldInstruction)y;
 				return;
 			}
 			co.done = true;
@@ -421,12 +409,9 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		public static float time, deltaTime, unscaledDeltaTime, realtimeSinceStartup, fixedDeltaTime = 0.02f;
+		public static float time, deltaTime, unscaledDeltaTime, realtimeSinceStartup;
 		public static float timeScale = 1f;
 		public static int frameCount, captureFramerate;
-		internal static float levelLoaded;
-		public static float timeSinceLevelLoad { get { return time - levelLoaded; } }
-		public static float unscaledTime { get { return realtimeSinceStartup; } }
 		internal static float frameStep { get { return 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30); } }
 
 		internal static void Advance()
@@ -436,13 +421,6 @@ namespace UnityEngine
 			deltaTime = frameStep * timeScale;
 			time += deltaTime;
 			realtimeSinceStartup += unscaledDeltaTime;
-		}
-
-		internal static void Reset()
-		{
-			time = deltaTime = unscaledDeltaTime = realtimeSinceStartup = levelLoaded = 0;
-			timeScale = 1;
-			frameCount = 0;
 		}
 	}
 
@@ -456,9 +434,8 @@ namespace UnityEngine
 		internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal bool done, endOfFrame;
 		internal int resumeFrame;
-		internal float waitUntil, waitUntilReal;
+		internal float waitUntil;
 		internal Coroutine waitingFor;
-		internal CustomYieldInstruction custom;
 	}
 
 	public sealed class WaitForSeconds : YieldInstruction
@@ -467,21 +444,5 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		internal float seconds;
-		public WaitForSecondsRealtime(float time) { seconds = time; }
-		public override bool keepWaiting { get { return false; } }
-	}
-
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current { get { return null; } }
-		public bool MoveNext() { return keepWaiting; }
-		public void Reset() { }
-	}
 }

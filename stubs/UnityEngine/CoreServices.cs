@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 namespace UnityEngine
 {
 	public enum RuntimePlatform { OSXEditor, WindowsEditor = 7, IPhonePlayer, Android = 11, LinuxPlayer = 13 }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
 	public static class Application
@@ -20,9 +19,6 @@ namespace UnityEngine
 		public static string loadedLevelName = "";
 		public static RuntimePlatform platform = RuntimePlatform.Android;
 		public static bool isPlaying = true;
-		public static bool isEditor = false;
-		public static string version = "1.4.0";
-		public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static string persistentDataPath {
 			get {
 				string path = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
@@ -38,12 +34,9 @@ namespace UnityEngine
 
 	namespace SceneManagement
 	{
-		public struct Scene { public string name; }
-
 		public static class SceneManager
 		{
 			public static void LoadScene(string name) { Engine.LoadScene(name); }
-			public static Scene GetActiveScene() { return new Scene { name = Application.loadedLevelName }; }
 		}
 	}
 
@@ -83,7 +76,6 @@ namespace UnityEngine
 		public static void DeleteKey(string key) { dirty |= Values.Remove(key); }
 		public static void DeleteAll() { Values.Clear(); dirty = true; }
 		public static void Save() { dirty = true; Flush(); }
-		public static void Reload() { values = null; dirty = false; }
 
 		internal static void Flush()
 		{
@@ -97,11 +89,8 @@ namespace UnityEngine
 	{
 		public static void Log(object message) { Console.WriteLine(message); }
 		public static void Log(object message, Object context) { Log(message); }
-		public static void LogWarning(object message) { Log(message); }
-		public static void LogError(object message) { Log(message); }
 		public static void LogException(Exception e) { Log(e.GetType().Name + ": " + e.Message + " " + (e.StackTrace ?? "").Split('\n')[0].Trim()); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
 	}
 
 	public struct Touch

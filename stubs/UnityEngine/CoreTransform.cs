@@ -64,7 +64,6 @@ namespace UnityEngine
 		}
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-		public void DetachChildren() { foreach (Transform c in new List<Transform>(children)) c.SetParent(null); }
 
 		public Vector3 position {
 			get { return parentTransform == null ? localPosition : parentTransform.TransformPoint(localPosition); }
