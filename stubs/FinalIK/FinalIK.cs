@@ -6,9 +6,8 @@ namespace RootMotion.FinalIK {
 	[Serializable]
 	public class IKSolver {
 		public Transform target;
-		public float IKPositionWeight;
 
-		public void SetIKPositionWeight(float weight) { IKPositionWeight = weight; }
+		public void SetIKPositionWeight(float weight) { }
 	}
 
 	[Serializable]
@@ -24,9 +23,8 @@ namespace RootMotion.FinalIK {
 		public BendModifier bendModifier;
 		public float bendModifierWeight;
 		public Transform bendGoal;
-		public float IKRotationWeight;
 
-		public void SetIKRotationWeight(float weight) { IKRotationWeight = weight; }
+		public void SetIKRotationWeight(float weight) { }
 	}
 
 	[Serializable]

@@ -48,8 +48,7 @@ namespace UnityEngine
 				MonoBehaviour b = starting[i];
 				if (b.started || b.destroyed || !b.isActiveAndEnabled) continue;
 				b.started = true;
-				object r = Call(b, "Start", null);
-				if (r is IEnumerator) StartCoroutine(b, (IEnumerator)r);
+				Call(b, "Start", null);
 			}
 			starting.RemoveAll(b => b.started || b.destroyed);
 			Message("Update");
@@ -57,8 +56,7 @@ namespace UnityEngine
 				if (i.at > Time.time || !invokes.Contains(i)) continue;
 				if (!i.owner) { invokes.Remove(i); continue; }
 				if (i.repeat > 0) i.at += i.repeat; else invokes.Remove(i);
-				object r = Call(i.owner, i.method, null);
-				if (r is IEnumerator) StartCoroutine(i.owner, (IEnumerator)r);
+				Call(i.owner, i.method, null);
 			}
 			RunCoroutines(false);
 			Triggers();
@@ -86,8 +84,8 @@ namespace UnityEngine
 					bool now = a.box.Overlaps(b.box);
 					if (now == touching.Contains(pair)) continue;
 					if (now) touching.Add(pair); else touching.Remove(pair);
-					Send(a.gameObject, now ? "OnTriggerEnter2D" : "OnTriggerExit2D", b, true);
-					Send(b.gameObject, now ? "OnTriggerEnter2D" : "OnTriggerExit2D", a, true);
+					Send(a.gameObject, now ? "OnTriggerEnter2D" : "OnTriggerExit2D", b);
+					Send(b.gameObject, now ? "OnTriggerEnter2D" : "OnTriggerExit2D", a);
 				}
 		}
 
@@ -120,29 +118,26 @@ namespace UnityEngine
 			return m;
 		}
 
-		internal static object Call(Component c, string name, object arg)
+		internal static void Call(Component c, string name, object arg)
 		{
 			MethodInfo m = Method(c.GetType(), name);
-			if (m == null) return null;
+			if (m == null) return;
 			ParameterInfo[] ps = m.GetParameters();
 			object[] args = ps.Length == 0 ? null : new[] { arg != null && !ps[0].ParameterType.IsInstanceOfType(arg) ? Convert.ChangeType(arg, ps[0].ParameterType) : arg };
 			try {
-				return m.Invoke(c, args);
+				object r = m.Invoke(c, args);
+				if (r is IEnumerator) StartCoroutine((MonoBehaviour)c, (IEnumerator)r);
 			}
 			catch (TargetInvocationException e) {
 				Debug.LogException(e.InnerException);
-				return null;
 			}
 		}
 
-		internal static void Send(GameObject g, string name, object arg, bool hasArg)
+		internal static void Send(GameObject g, string name, object arg)
 		{
 			if (!g.activeInHierarchy) return;
 			foreach (Component c in g.components.ToArray())
-				if (c is MonoBehaviour) {
-					object r = Call(c, name, arg);
-					if (r is IEnumerator) StartCoroutine((MonoBehaviour)c, (IEnumerator)r);
-				}
+				if (c is MonoBehaviour) Call(c, name, arg);
 		}
 
 		internal static void Created(Component c)

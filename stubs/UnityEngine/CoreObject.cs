@@ -158,8 +158,8 @@ namespace UnityEngine
 			if (found.Length == 0 && isPlaceholder && Engine.IsEngineType(typeof(T))) return new[] { GetComponent<T>() };
 			return found;
 		}
-		public void SendMessage(string methodName) { Engine.Send(this, methodName, null, false); }
-		public void SendMessage(string methodName, object value) { Engine.Send(this, methodName, value, true); }
+		public void SendMessage(string methodName) { Engine.Send(this, methodName, null); }
+		public void SendMessage(string methodName, object value) { Engine.Send(this, methodName, value); }
 		public bool CompareTag(string t) { return tag == t; }
 
 		public static GameObject Find(string name) { return Engine.Find(name); }

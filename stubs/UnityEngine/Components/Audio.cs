@@ -5,7 +5,6 @@ namespace UnityEngine {
 	public class AudioSource : Behaviour {
 		public AudioClip clip;
 		public float volume = 1f, pitch = 1f;
-		public bool loop, mute;
 		public bool isPlaying { get; private set; }
 
 		public void Play() { isPlaying = true; }

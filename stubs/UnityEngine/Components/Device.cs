@@ -2,7 +2,7 @@
 using System;
 
 namespace UnityEngine {
-	public enum iPhoneGeneration { Unknown }
+	public enum iPhoneGeneration { }
 
 	public static class Screen {
 		public static int width = 1280, height = 720;

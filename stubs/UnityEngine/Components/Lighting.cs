@@ -1,6 +1,6 @@
 // Stand-in for Unity's Light, RenderSettings and lightmap settings (engine not available here).
 namespace UnityEngine {
-	public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
+	public enum FogMode { ExponentialSquared = 3 }
 	public enum LightmapsMode { Single }
 
 	public class Light : Behaviour { }

@@ -2,9 +2,7 @@
 namespace UnityEngine {
 	public class Rigidbody : Component { }
 
-	public class Collider : Component {
+	public class BoxCollider : Component {
 		public bool enabled = true;
 	}
-
-	public class BoxCollider : Collider { }
 }

@@ -1,11 +1,8 @@
 // Stand-in for Unity's 2D colliders: box triggers report OnTriggerEnter2D/OnTriggerExit2D when their world boxes start or stop overlapping (engine not available here).
 namespace UnityEngine {
-	public class Collider2D : Behaviour {
+	public class BoxCollider2D : Behaviour {
 		public bool isTrigger;
 		public Vector2 offset;
-	}
-
-	public class BoxCollider2D : Collider2D {
 		public Vector2 size = new Vector2(1, 1);
 
 		internal Rect box {

@@ -36,7 +36,6 @@ namespace UnityEngine {
 		Dictionary<int, object> values = new Dictionary<int, object>();
 
 		internal Material() { }
-		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source) {
 			name = source.name;
 			shader = source.shader;
@@ -69,7 +68,7 @@ namespace UnityEngine {
 	}
 
 	public struct Bounds {
-		public Vector3 center, size;
+		public Vector3 size;
 	}
 
 	public class Mesh : Object {

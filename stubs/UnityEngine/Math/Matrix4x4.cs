@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine {
 	[Serializable]
 	public struct Matrix4x4 {
-		public float m00, m10, m20, m30, m01, m11, m21, m31, m02, m12, m22, m32, m03, m13, m23, m33;
+		public float m00, m10, m20, m01, m11, m21, m02, m12, m22, m03, m13, m23, m33;
 
 		public static Matrix4x4 Scale(Vector3 v) => new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1f };
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) {
