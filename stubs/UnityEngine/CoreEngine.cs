@@ -14,7 +14,6 @@ namespace UnityEngine
 		internal static List<Invocation> invokes = new List<Invocation>();
 		static List<Coroutine> coroutines = new List<Coroutine>();
 		static List<MonoBehaviour> starting = new List<MonoBehaviour>();
-		static List<KeyValuePair<Object, float>> delayed = new List<KeyValuePair<Object, float>>();
 		static List<Object> doomed = new List<Object>();
 		static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
 		internal static bool building;
@@ -64,8 +63,6 @@ namespace UnityEngine
 			GUI.BeginFrame();
 			Message("OnGUI");
 			RunCoroutines(true);
-			foreach (KeyValuePair<Object, float> d in delayed.ToArray())
-				if (d.Value <= Time.time) { delayed.Remove(d); doomed.Add(d.Key); }
 			foreach (Object o in doomed.ToArray()) DestroyNow(o);
 			doomed.Clear();
 			PlayerPrefs.Flush();
@@ -224,11 +221,9 @@ namespace UnityEngine
 			return t != null && t.gameObject.activeInHierarchy ? t.gameObject : null;
 		}
 
-		internal static void Destroy(Object o, float t)
+		internal static void Destroy(Object o)
 		{
-			if (ReferenceEquals(o, null)) return;
-			if (t > 0) delayed.Add(new KeyValuePair<Object, float>(o, Time.time + t));
-			else doomed.Add(o);
+			if (!ReferenceEquals(o, null)) doomed.Add(o);
 		}
 
 		internal static void DestroyNow(Object o)
@@ -266,8 +261,6 @@ namespace UnityEngine
 		{
 			Coroutine co = new Coroutine { owner = owner, routine = routine };
 			co.stack.Push(routine);
-			string typeName = routine.GetType().Name;
-			if (typeName.StartsWith("<")) co.methodName = typeName.Substring(1, typeName.IndexOf('>') - 1);
 			coroutines.Add(co);
 			Advance(co);
 			return co;
@@ -425,7 +418,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
-		internal string methodName;
 		internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal bool done, endOfFrame;
 		internal int resumeFrame;
