@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Newtonsoft.Json;
 
@@ -112,7 +113,7 @@ public class GarnodorManager : MonoBehaviour
 				if(gyroChangedEvent != null)
 				{
 						string[] angle = angleRaw.Split(':');
-						Quaternion q = new Quaternion(float.Parse(angle[0]), float.Parse(angle[1]), float.Parse(angle[2]), float.Parse(angle[3]));
+						Quaternion q = new Quaternion(float.Parse(angle[0], CultureInfo.InvariantCulture), float.Parse(angle[1], CultureInfo.InvariantCulture), float.Parse(angle[2], CultureInfo.InvariantCulture), float.Parse(angle[3], CultureInfo.InvariantCulture));
 						gyroChangedEvent(q);
 				}
 		}
