@@ -62,39 +62,46 @@ public class ShareController : MonoBehaviour
             text.enabled = false;
 
         isProcessingScreenshot = true;
-        androidBadge.SetActive(true);
-        iosBadge.SetActive(true);
-        foreach (GameObject go in hideObjects)
-            go.SetActive(false);
-        yield return new WaitForEndOfFrame();
-		Texture2D screenTexture = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, true);
-		screenTexture.ReadPixels(new Rect(0f, 0f, Screen.width, Screen.height), 0, 0);
-		screenTexture.Apply();
+        try
+        {
+            androidBadge.SetActive(true);
+            iosBadge.SetActive(true);
+            foreach (GameObject go in hideObjects)
+                go.SetActive(false);
+            yield return new WaitForEndOfFrame();
+			Texture2D screenTexture = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, true);
+			screenTexture.ReadPixels(new Rect(0f, 0f, Screen.width, Screen.height), 0, 0);
+			screenTexture.Apply();
 		
-		byte[] dataToSave = screenTexture.EncodeToPNG();
-		string destination = System.IO.Path.Combine(Application.persistentDataPath, System.DateTime.Now.ToString("yyyy-MM-dd-HHmmss") + ".png");
-		System.IO.File.WriteAllBytes(destination, dataToSave);
+			byte[] dataToSave = screenTexture.EncodeToPNG();
+			Destroy(screenTexture);
+			string destination = System.IO.Path.Combine(Application.persistentDataPath, System.DateTime.Now.ToString("yyyy-MM-dd-HHmmss") + ".png");
+			System.IO.File.WriteAllBytes(destination, dataToSave);
 
-        AndroidJavaClass intentClass = new AndroidJavaClass("android.content.Intent");
-        AndroidJavaObject intentObject = new AndroidJavaObject("android.content.Intent");
-        intentObject.Call<AndroidJavaObject>("setAction", intentClass.GetStatic<string>("ACTION_SEND"));
-        AndroidJavaClass uriClass = new AndroidJavaClass("android.net.Uri");
-        AndroidJavaObject uriObject = uriClass.CallStatic<AndroidJavaObject>("parse", "file://" + destination);
+            AndroidJavaClass intentClass = new AndroidJavaClass("android.content.Intent");
+            AndroidJavaObject intentObject = new AndroidJavaObject("android.content.Intent");
+            intentObject.Call<AndroidJavaObject>("setAction", intentClass.GetStatic<string>("ACTION_SEND"));
+            AndroidJavaClass uriClass = new AndroidJavaClass("android.net.Uri");
+            AndroidJavaObject uriObject = uriClass.CallStatic<AndroidJavaObject>("parse", "file://" + destination);
 
-        intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_STREAM"), uriObject);
-        intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_SUBJECT"), "http://game.example");
-        intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TEXT"), "http://game.example");
-        intentObject.Call<AndroidJavaObject>("setType", "image/jpeg");
+            intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_STREAM"), uriObject);
+            intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_SUBJECT"), "http://game.example");
+            intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TEXT"), "http://game.example");
+            intentObject.Call<AndroidJavaObject>("setType", "image/png");
 
-        AndroidJavaClass unity = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject currentActivity = unity.GetStatic<AndroidJavaObject>("currentActivity");
-        currentActivity.Call("startActivity", intentObject);
-        androidBadge.SetActive(false);
-        iosBadge.SetActive(false);
-        isProcessingScreenshot = false;
-        foreach (GameObject go in hideObjects)
-            go.SetActive(true);
-        text.enabled = true; 
+            AndroidJavaClass unity = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+            AndroidJavaObject currentActivity = unity.GetStatic<AndroidJavaObject>("currentActivity");
+            currentActivity.Call("startActivity", intentObject);
+        }
+        finally
+        {
+            androidBadge.SetActive(false);
+            iosBadge.SetActive(false);
+            isProcessingScreenshot = false;
+            foreach (GameObject go in hideObjects)
+                go.SetActive(true);
+            text.enabled = true; 
+        }
 	}
 
 }
