@@ -71,6 +71,7 @@ public class CaptureScreen : MonoBehaviour
         tex.Apply();
        
         byte[] screenshot = tex.EncodeToPNG();
+        Destroy(tex);
         File.WriteAllBytes(savePath + "/" + fileName + ".png", screenshot);
  
 
