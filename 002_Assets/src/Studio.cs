@@ -64,6 +64,7 @@ public class Studio : MonoBehaviour {
 		Destroy(rt);
 		
 		byte[] bytes = screenShot.EncodeToPNG();
+		Destroy(screenShot);
 		File.WriteAllBytes("ScreenShot.png", bytes);
 
 		Debug.Log ("ScreenShot saved to Project folder (ScreenShot.png)");

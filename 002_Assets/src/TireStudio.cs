@@ -49,7 +49,9 @@ public class TireStudio : MonoBehaviour {
 		RenderTexture.active = null;
 		
 		Camera.main.targetTexture = null;
+		Destroy(rt);
 		byte[] bytes = screenShot.EncodeToPNG();
+		Destroy(screenShot);
 		File.WriteAllBytes("Assets/Resources/Tires/" + cars[current] + "/icon.png", bytes);
 	}
 	
