@@ -15,6 +15,11 @@ public class BillingTest : MonoBehaviour
 		GarnodorManager.queryInventorySucceededEvent += queryInventorySucceeded;
 	}
 
+	void OnDisable()
+	{
+		GarnodorManager.queryInventorySucceededEvent -= queryInventorySucceeded;
+	}
+
 	private void queryInventorySucceeded (System.Collections.Generic.List<Purchase> purchases, System.Collections.Generic.List<SkuInfo> skuinfos)
 	{
 		Debug.Log (purchases.Count);
