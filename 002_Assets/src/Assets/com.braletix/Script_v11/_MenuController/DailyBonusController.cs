@@ -103,9 +103,9 @@ public class DailyBonusController : MonoBehaviour
             canClaim = true;
         }
 
-        if(nextBonusDayNumber > RacingController.instance.dailyRaces.Length + 1)
+        if(nextBonusDayNumber > RacingController.instance.dailyRaces.Length)
         {
-            nextBonusDayNumber = 6;
+            nextBonusDayNumber = RacingController.instance.dailyRaces.Length;
         }
 
         RacingController.instance.currentBonusDay = nextBonusDayNumber;
