@@ -137,8 +137,8 @@ public class DailyLoginBonusController : MonoBehaviour {
         }
         else if (UnbiasedTime.Instance.Now().Date > DataController.instance.nextLoginBonusDate.Date)
         {
-            GGAnalytics.instance.SendDesignEvent("DailyLoginBonus:Reset:" + nextBonusDayNumber, 1);
-            nextBonusDayNumber = ((nextBonusDayNumber / 7) * 7) + 1;
+            GGAnalytics.instance.SendDesignEvent("DailyLoginBonus:Reset:" + ((DataController.instance.lastClaimedDailyLoginBonusDayNumber % 28) + 1), 1);
+            nextBonusDayNumber = (((DataController.instance.lastClaimedDailyLoginBonusDayNumber % 28) / 7) * 7) + 1;
             DataController.instance.nextLoginBonusDate = UnbiasedTime.Instance.Now().Date;
             DataController.instance.lastClaimedDailyLoginBonusDayNumber = nextBonusDayNumber - 1;
             canClaim = true;
@@ -179,6 +179,9 @@ public class DailyLoginBonusController : MonoBehaviour {
                 GetChild.Object(dayObj, "current_day").SetActive(true);
                 GetChild.Object(dayObj, "past_day").SetActive(false);
                 GetChild.Object(dayObj, "completedIcon").SetActive(false);
+                GetChild.Object(dayObj, "day").SetActive(true);
+                GetChild.Object(dayObj, "reward").SetActive(true);
+                GetChild.Object(dayObj, "rewardIcon").SetActive(true);
             }
             // Already claimed daily bonus if the current day is lower than the next bonus day
             else if (temp < nextBonusDayNumber)
@@ -198,6 +201,9 @@ public class DailyLoginBonusController : MonoBehaviour {
                 GetChild.Object(dayObj, "current_day").SetActive(false);
                 GetChild.Object(dayObj, "past_day").SetActive(false);
                 GetChild.Object(dayObj, "completedIcon").SetActive(false);
+                GetChild.Object(dayObj, "day").SetActive(true);
+                GetChild.Object(dayObj, "reward").SetActive(true);
+                GetChild.Object(dayObj, "rewardIcon").SetActive(true);
             }
 
         }
