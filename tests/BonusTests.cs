@@ -49,10 +49,12 @@ public class BonusTests
 	{
 		string[] claim = BootTests.ThroughScenario("tap DailyLoginBonusController.buttonClaimNowClicked", "wait 2", "show");
 		string afterDay28 = Play.RunIn(WithPrefs("\"lastClaimedDailyLoginBonusDayNumber\": 28, \"nextLoginBonusDate\": \"" + today + "\""), "loader", claim);
-		string afterMissedDay = Play.RunIn(WithPrefs("\"lastClaimedDailyLoginBonusDayNumber\": 10, \"nextLoginBonusDate\": \"" + DateTime.Now.AddDays(-3).ToShortDateString() + "\""), "loader", claim);
+		string missedDayFolder = WithPrefs("\"lastClaimedDailyLoginBonusDayNumber\": 10, \"nextLoginBonusDate\": \"" + DateTime.Now.AddDays(-3).ToShortDateString() + "\"");
+		string afterMissedDay = Play.RunIn(missedDayFolder, "loader", claim);
 		Assert.Contains("text /SharedMenus/TopBar/Coins: 29,000", afterDay28);
 		Assert.Contains("text /SharedMenus/TopBar/Coins: 29,000", afterMissedDay);
-		Assert.Contains("DailyLoginBonus:Reset", afterMissedDay);
+		Assert.Contains("DailyLoginBonus:Reset:11 ", afterMissedDay);
+		Assert.Contains("\"lastClaimedDailyLoginBonusDayNumber\":8", BootTests.Prefs(missedDayFolder));
 	}
 
 	[Fact]
@@ -86,11 +88,14 @@ public class BonusTests
 		string[] open = BootTests.ThroughScenario("tap MenuController.buttonDailyBonusClicked", "wait 1", "show");
 		string waiting = Play.RunIn(WithPrefs("\"nextBonusDate\": \"" + DateTime.Now.AddDays(1).ToShortDateString() + "\""), "loader", open);
 		string seventh = Play.RunIn(WithPrefs("\"lastClaimedDailyBonusDayNumber\": 6, \"nextBonusDate\": \"" + today + "\""), "loader", open);
+		string afterLast = Play.RunIn(WithPrefs("\"lastClaimedDailyBonusDayNumber\": 7, \"nextBonusDate\": \"" + today + "\""), "loader", open);
 		Assert.Matches(new Regex(@"container/wait/timer: \d\d:\d\d:\d\d"), waiting);
 		Assert.Matches(new Regex(@"dailyBonusLabel: \d\d:\d\d:\d\d"), waiting);
 		Assert.DoesNotContain("container/race/label", waiting);
 		Assert.Contains("text /DailyBonusController/container/day6/coins: 5000", seventh);
 		Assert.Contains("text /DailyBonusController/container/race/label: RACE", seventh);
+		Assert.Contains("text /DailyBonusController/container/day6/coins: 5000", afterLast);
+		Assert.Contains("text /DailyBonusController/dailyBonusLabel: Daily race", afterLast);
 	}
 
 	[Fact]
