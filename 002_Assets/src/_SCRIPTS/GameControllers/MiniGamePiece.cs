@@ -57,9 +57,9 @@ public class MiniGamePiece : MonoBehaviour
 	public void prepare ()
 	{
 		if (data.type == MiniGamePieceType.COIN) {
-			if (data.amount <= 5000) {
+			if (data.amount <= 1000) {
 				iconImage.sprite = MiniGameController.instance.coinIcon1;
-			} else if (data.amount <= 1000) {
+			} else if (data.amount <= 5000) {
 				iconImage.sprite = MiniGameController.instance.coinIcon2;
 			} else if (data.amount <= 20000) {
 				iconImage.sprite = MiniGameController.instance.coinIcon3;
