@@ -286,6 +286,7 @@ public class MiniGameController : MonoBehaviour
 				foreach (CarTire currentTire in currentCar.availableTires) {
 					if (DataController.instance.isGarageItemPurchased (currentCar.model, currentTire)) {
 						availableCarList.Add (currentCar);
+						break;
 					}
 				}
 			}
