@@ -127,6 +127,7 @@ public class PromotionController : MonoBehaviour
         {
             MenuController.executeNextStartupAction();
         }
+        www.Dispose();
     }
 
     public static bool pickPromotion()
