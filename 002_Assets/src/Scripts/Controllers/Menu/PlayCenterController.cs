@@ -118,15 +118,16 @@ public class PlayCenterController : MonoBehaviour {
   IEnumerator updatePicture(string playerImageURL) {
     var www = new WWW(playerImageURL);
     yield return www;
+    Texture2D texture = www.error == null ? www.texture : null;
 
-    if (   www.error == null 
-        && www.texture != null
-        && www.texture.width > 8 
-        && www.texture.height > 8)
+    if (   texture != null
+        && texture.width > 8 
+        && texture.height > 8)
     {
-      ApplicationController.playerImageTexture = www.texture;
+      ApplicationController.playerImageTexture = texture;
       userPhoto.texture = ApplicationController.playerImageTexture;
     }
+    www.Dispose ();
   }
 
   public void updateButtons() {
