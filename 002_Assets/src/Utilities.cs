@@ -58,9 +58,10 @@ public static class Utilities {
 		yield return www;
 		if (string.IsNullOrEmpty(www.error)) {
 			imageCache[url] = www.texture;
-			callback(www.texture);
+			callback(imageCache[url]);
 		} else {
 			callback(null);
 		}
+		www.Dispose();
 	}
 }
