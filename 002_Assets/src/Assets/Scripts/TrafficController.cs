@@ -638,12 +638,12 @@ public class TrafficController : MonoBehaviour {
             if (ApplicationController.currentGameType == GameType.Police && activePoliceCount > 0) {
                 GameController.eliminatedPolice++;
             }
-            activePoliceCount--;
+            activePoliceCount = Mathf.Max(activePoliceCount - 1, 0);
             usablePoliceAI.Add(ai);
         } else if (ai.type == AIType.RACER) {
             usableRacerAI.Add(ai);
         } else if (ai.type == AIType.SPORT) {
-            activeSportAICount--;
+            activeSportAICount = Mathf.Max(activeSportAICount - 1, 0);
             usableSportAI.Add(ai);
         } else {
             usableNormalAI.Add(ai);
