@@ -37,6 +37,7 @@ public class SoundController : MonoBehaviour
 	public AudioClip[] musicSounds;
 	public AudioPool[] pool;
 	private IEnumerator audioCarBrakeEnumerator;
+	private IEnumerator fadeAllSoundsEnumerator;
 	int lastShiftState = 1;
 	private Dictionary<AudioType, AudioPool> audioList;
 	private bool lastLoadState;
@@ -140,12 +141,20 @@ public class SoundController : MonoBehaviour
 
 	public void fadeInAllSounds ()
 	{
-		StartCoroutine (fadeAllSounds (sfxVolume));
+		if (fadeAllSoundsEnumerator != null) {
+			StopCoroutine (fadeAllSoundsEnumerator);
+		}
+		fadeAllSoundsEnumerator = fadeAllSounds (sfxVolume);
+		StartCoroutine (fadeAllSoundsEnumerator);
 	}
 
 	public void fadeOutAllSounds ()
 	{
-		StartCoroutine (fadeAllSounds (0));
+		if (fadeAllSoundsEnumerator != null) {
+			StopCoroutine (fadeAllSoundsEnumerator);
+		}
+		fadeAllSoundsEnumerator = fadeAllSounds (0);
+		StartCoroutine (fadeAllSoundsEnumerator);
 	}
 
 	IEnumerator fadeAllSounds (float volume)
@@ -287,9 +296,9 @@ public class SoundController : MonoBehaviour
 		}
 
 		float targetPitch = 0.7f + rpm * 0.5f;
-		carEnginePitch = Mathf.Lerp (carEnginePitch, targetPitch, Time.deltaTime * 10f) * Time.timeScale;
-		audioCarEngine.pitch = carEnginePitch;
-		audioCarEngineLoad.pitch = carEnginePitch;
+		carEnginePitch = Mathf.Lerp (carEnginePitch, targetPitch, Time.deltaTime * 10f);
+		audioCarEngine.pitch = carEnginePitch * Time.timeScale;
+		audioCarEngineLoad.pitch = carEnginePitch * Time.timeScale;
 	}
 
 	void Update ()
