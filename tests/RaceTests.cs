@@ -7,10 +7,10 @@ public class RaceTests
 	static readonly string[] noTutorials = { "tap DataController.set_shouldDisplayTutorialForHighSpeed False", "tap DataController.set_shouldDisplayTutorialForFrontLift False", "tap DataController.set_shouldDisplayTutorialForNitro False" };
 	static readonly string[] driveBetweenLanes = { "wait 0.5", "key UpArrow down", "axis Horizontal -1", "wait 0.28", "axis Horizontal 0" };
 
-	static string Folder(bool tutorials = false)
+	static string Folder(bool tutorials = false, string quality = "low")
 	{
 		string folder = Play.NewDataFolder();
-		Play.RunIn(folder, "loader", BootTests.ThroughScenario(new[] { "tap SettingsController.qualityChanged low" }.Concat(tutorials ? new string[0] : noTutorials).ToArray()));
+		Play.RunIn(folder, "loader", BootTests.ThroughScenario(new[] { "tap SettingsController.qualityChanged " + quality }.Concat(tutorials ? new string[0] : noTutorials).ToArray()));
 		return folder;
 	}
 
@@ -122,6 +122,15 @@ public class RaceTests
 		Assert.Matches("text /Pause/Container/FrontLift: [1-9]\\.[0-9] sec", shows[3]);
 		Assert.Contains("text /InGame/Container/Speed: 30", shows[4]);
 		Assert.DoesNotContain("Exception", output);
+	}
+
+	[Fact]
+	public void TheSameRideScoresAlikeAtThirtyAndSixtyFramesASecond()
+	{
+		string[] ride = Customized("free", "tap CustomizeUIController.trafficRateChanged 0").Concat(new[] { "key UpArrow down", "wait 10", "show" }).ToArray();
+		int low = Number(Map(Folder(), ride), "text /InGame/Container/Score: ([0-9]+)");
+		int medium = Number(Map(Folder(false, "medium"), ride), "text /InGame/Container/Score: ([0-9]+)");
+		Assert.InRange(medium, low * 0.9, low * 1.1);
 	}
 
 	[Fact]

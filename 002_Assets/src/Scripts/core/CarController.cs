@@ -1248,7 +1248,7 @@ public class CarController : MonoBehaviour {
 
         if (currentSpeed > 60)
         {
-            GameController.selfScore += currentSpeed * currentSpeed * currentSpeed * 0.000001f * Time.timeScale;
+            GameController.selfScore += currentSpeed * currentSpeed * currentSpeed * 0.000001f * Time.deltaTime * 60f;
         }
     }
 
