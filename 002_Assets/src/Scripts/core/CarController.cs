@@ -1088,7 +1088,7 @@ public class CarController : MonoBehaviour {
         currentRPM = rpmForSpeed();
 
         //shifting
-        if (currentSpeed > speedAtGears[currentGear + 1])
+        if (currentSpeed > speedAtGears[currentGear + 1] && currentGear < cachedCarData.maxEngineGear)
         {
             if (currentGear < cachedCarData.maxEngineGear)
             {
