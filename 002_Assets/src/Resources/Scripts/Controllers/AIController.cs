@@ -387,7 +387,7 @@ public class AIController : MonoBehaviour
 				else if(distanceToFrontCar < 1f) {
 					float emergencyTarget = frontCarSpeed * 0.9f;
 					//set immediate speed
-					if(frontCarSpeed <= this.speed && distanceToFrontCar > -100f && this.handleLaneChange(frontCarSpeed, distanceToFrontCar)) {
+					if(frontCarSpeed <= this.speed && distanceToFrontCar > -100f && !this.handleLaneChange(frontCarSpeed, distanceToFrontCar)) {
 						this.targetSpeed = emergencyTarget;
 						this.speed = this.targetSpeed;
 						this.emergencyBrake = true;
