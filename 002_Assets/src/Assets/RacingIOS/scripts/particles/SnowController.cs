@@ -35,12 +35,12 @@ public class SnowController : MonoBehaviour
         }
         else if (level == 2)
         {
-            myParticleSystem.emissionRate = 1000;
+            myParticleSystem.emissionRate = 1500;
             CameraController.instance.showSnowDrops(true);
         }
         else if (level == 1)
         {
-            myParticleSystem.emissionRate = 1500;
+            myParticleSystem.emissionRate = 1000;
             CameraController.instance.showSnowDrops(true);
         }
         else
