@@ -44,20 +44,24 @@ public class MenuTests
 		Play.RunIn(folder, "loader", BootTests.ThroughScenario("tap ProfileEditorController.countryChanged US", "tap ProfileEditorController.buttonOkClicked", "tap TrainerController.buttonNextClicked"));
 		for (int launch = 2; launch < 5; launch++) Play.RunIn(folder, "loader", "quit");
 		string output = Play.RunIn(folder, "loader", "wait 2", "show",
+			"tap PromotionController.hide", "wait 1", "show",
 			"tap HighlightController.buttonCloseClicked", "wait 1", "show",
-			"press /Popup/Container/Button1", "wait 1", "tap PromotionController.hide", "show",
+			"press /Popup/Container/Button1", "wait 1", "show",
 			"tap MenuController.buttonBackClicked", "show",
 			"tap MenuController.buttonBackClicked", "show");
 		string[] screens = output.Split("scene mainmenu");
-		Assert.Contains("text /Highlight/Container/Title: Quests", screens[1]);
-		Assert.DoesNotContain("open PopupController", screens[1]);
-		Assert.Contains("text /Popup/Container/Title: Rate us", screens[2]);
-		Assert.Contains("text /Popup/Container/Button1/Label: No", screens[2]);
-		Assert.DoesNotContain("open HighlightController", screens[2]);
-		Assert.DoesNotContain("open PopupController", screens[3]);
-		Assert.Contains("open DailyLoginBonusController", screens[3]);
-		Assert.Contains("open ExitController", screens[4]);
-		Assert.DoesNotContain("open ExitController", screens[5]);
+		Assert.Contains("open PromotionController", screens[1]);
+		Assert.DoesNotContain("open HighlightController", screens[1]);
+		Assert.Contains("text /Highlight/Container/Title: Quests", screens[2]);
+		Assert.DoesNotContain("open PromotionController", screens[2]);
+		Assert.DoesNotContain("open PopupController", screens[2]);
+		Assert.Contains("text /Popup/Container/Title: Rate us", screens[3]);
+		Assert.Contains("text /Popup/Container/Button1/Label: No", screens[3]);
+		Assert.DoesNotContain("open HighlightController", screens[3]);
+		Assert.DoesNotContain("open PopupController", screens[4]);
+		Assert.Contains("open DailyLoginBonusController", screens[4]);
+		Assert.Contains("open ExitController", screens[5]);
+		Assert.DoesNotContain("open ExitController", screens[6]);
 	}
 
 	[Fact]

@@ -160,8 +160,6 @@ public class MenuController : MonoBehaviour
                 checkHighlights();
             }
 
-            executeNextStartupAction();
-
             checkIfReviewShouldBeAsked();
 
             checkIfDailyLoginBonusShouldBeDisplayed();
