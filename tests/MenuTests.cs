@@ -98,11 +98,19 @@ public class MenuTests
 		output = Play.RunIn(folder, "loader", "wait 2",
 			"tap MenuController.buttonSettingsClicked", "wait 0.1",
 			"tap SettingsController.buttonResetGameClicked", "wait 0.1", "show",
-			"press /Popup/Container/Button2", "wait 1", "show");
+			"press /Popup/Container/Button2", "wait 1", "show",
+			"key Escape down", "wait 1", "tap ScenarioController.goToMenu", "key Escape up", "wait 2",
+			"tap ProfileEditorController.buttonCancelClicked", "tap TrainerController.buttonNextClicked",
+			"tap MenuController.buttonGarageClicked", "tap GarageController.buttonNextClicked",
+			"tap MapController.buttonGoRaceList", "tap MapController.gotoRace", "wait 3",
+			"tap InputController.pauseClicked", "tap InputController.homeClicked", "wait 2", "tap PromotionController.hide", "wait 1", "show");
 		Assert.Contains("text /Popup/Container/Message: All your progress will be deleted. Are you sure?", output);
 		Assert.Contains("text /Popup/Container/Button2/Label: Reset", output);
 		Assert.Contains("scene scenario", output);
 		Assert.DoesNotContain("\"sensitivity\"", BootTests.Prefs(folder));
+		string home = output.Substring(output.LastIndexOf("scene mainmenu"));
+		Assert.Matches("text /SharedMenus/TopBar/Name: Rider \\d+", home);
+		Assert.DoesNotContain("open HighlightController", home);
 	}
 
 	[Fact]

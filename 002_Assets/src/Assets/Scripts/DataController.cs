@@ -1442,6 +1442,8 @@ public class DataController : MonoBehaviour
         pass = currentPass;
         vipPoint = currentVipPoint;
         customizableModeLocked = customizableLockedPrefs;
+        _launchCount = -1;
+        _playCount = -1;
         ApplicationController.currentLevelType = LevelType.Village;
         ApplicationController.currentWeatherType = WeatherType.Day;
         ApplicationController.currentGameType = GameType.Racing;
