@@ -143,7 +143,7 @@ public class DataController : MonoBehaviour
             float oldLevel = playerLevel;
             _level = value;
             ObscuredPrefs.SetFloat("playerLevel", _level);
-            if (Mathf.Abs(_level) > oldLevel)
+            if (playerLevel > oldLevel)
             {
                 if (levelChanged != null) levelChanged();
             }
