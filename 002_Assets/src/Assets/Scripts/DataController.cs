@@ -1043,6 +1043,11 @@ public class DataController : MonoBehaviour
         set { ObscuredPrefs.SetBool("offerTwitterComplete", value);}
     }
 
+    public bool offerMailCompleted {
+        get { return ObscuredPrefs.GetBool("offerMailComplete", false);}
+        set { ObscuredPrefs.SetBool("offerMailComplete", value);}
+    }
+
     public bool offerSigninCompleted {
         get { return ObscuredPrefs.GetBool("offerGoogleComplete", false);}
         set { ObscuredPrefs.SetBool("offerGoogleComplete", value);}
