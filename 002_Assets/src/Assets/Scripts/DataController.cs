@@ -1023,7 +1023,7 @@ public class DataController : MonoBehaviour
     }
 
     public bool isOfferAppCompleted(string package) {
-        if (offerAppCompleted.IndexOf(package, StringComparison.Ordinal) == -1)
+        if ((offerAppCompleted + ":").IndexOf(":" + package + ":", StringComparison.Ordinal) == -1)
             return false;
         
         return true;
@@ -1420,6 +1420,7 @@ public class DataController : MonoBehaviour
         bool currentSignIn = offerSigninCompleted;
         bool currentFB = offerFacebookCompleted;
         bool currentTwitter = offerTwitterCompleted;
+        bool currentMail = offerMailCompleted;
         bool currentRate = offerRateCompleted;
         string currentOfferApps = offerAppCompleted;
         int currentPID1 = pushID1;
@@ -1436,6 +1437,7 @@ public class DataController : MonoBehaviour
         offerRateCompleted = currentRate;
         offerFacebookCompleted = currentFB;
         offerTwitterCompleted = currentTwitter;
+        offerMailCompleted = currentMail;
         offerSigninCompleted = currentSignIn;
         offerAppCompleted = currentOfferApps;
         pushID1 = currentPID1;
