@@ -93,7 +93,7 @@ public class SyncedData{
 				else if(!offersDidChange && myFieldInfo[i].Name.Equals("freeOffers") && !oldJSON.Equals(newJSON)){
 					offersDidChange = true;
 				}
-				else if(!campaignDidChange && myFieldInfo[i].Name.StartsWith("campaign") && !oldJSON.Equals(newJSON)){
+				else if(!campaignDidChange && myFieldInfo[i].Name.Equals("promotions") && !oldJSON.Equals(newJSON)){
 					campaignDidChange = true;
 				}
 				else if(!videoSettingsDidChange && myFieldInfo[i].Name.Equals("videosEnabled") && !oldJSON.Equals(newJSON)){
