@@ -87,6 +87,7 @@ public class ApplicationController : MonoBehaviour
 
 	private void OnDisable(){
 		SyncedData.skusChanged -= queryInventory;
+		GarnodorManager.queryInventorySucceededEvent -= queryInventorySucceeded;
 		GarnodorManager.questCompletedEvent -= questCompleted;
 		GarnodorManager.questClaimedRewardsForQuestMilestoneEvent -= questClaimed;
 		GarnodorManager.purchaseSucceededEvent -= trackSucceededPurchase;
