@@ -63,7 +63,7 @@ public class SharedMenusController : MonoBehaviour
         ticketsLabel.text = oldTickets.ToString("N0");
         oldLevel = DataController.instance.level;
         levelLabel.text = DataController.instance.playerLevel.ToString("N0");
-        levelBar.fillAmount = DataController.instance.level - DataController.instance.playerLevel;
+        levelBar.fillAmount = 0.08f + (DataController.instance.level - DataController.instance.playerLevel) * 0.84f;
         updateVipLevel();
         updateUserInfo();
     }
