@@ -29,6 +29,14 @@ public class MultiplayerTests
 	}
 
 	[Fact]
+	public void RoomDistanceIsShownInMilesWhenMilesAreSet()
+	{
+		string output = Play.Run("loader", BootTests.ThroughScenario("tap MenuController.buttonSettingsClicked", "wait 0.1", "tap SettingsController.speedUnitChanged False",
+			"tap SettingsController.buttonCloseClicked", "tap MenuController.buttonGarageClicked", "tap GarageController.buttonNextClicked", "tap MapController.buttonMultiplayerClicked", "show"));
+		Assert.Contains("text /Map/container/roomInfo/distance: 0.6213712 MI", output);
+	}
+
+	[Fact]
 	public void SearchWithTheServerDownShowsTheServerErrorPopup()
 	{
 		string folder = Play.NewDataFolder();

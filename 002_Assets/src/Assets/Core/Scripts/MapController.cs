@@ -1163,7 +1163,7 @@ public class MapController : MonoBehaviour
         }
         else
         {
-            roomDistance.text = (float)MultiplayerConnection.SelectedRoomType.TargetDistance / 1609.344f + " MI";
+            roomDistance.text = (float)MultiplayerConnection.SelectedRoomType.TargetDistance / 1.609344f + " MI";
         }
 
 
