@@ -993,8 +993,8 @@ public class MapController : MonoBehaviour
             {
                racerData = RacingController.instance.getRacerDataFromName(RacerLabels.Player);
             }
-            bossPhoto.SetNativeSize();
             bossPhoto.sprite = racerData.avatar.avatar;
+            bossPhoto.SetNativeSize();
             bossBg.color = racerData.avatar.color;
             bossName.text = racerData.avatar.name;
             bossStars.sprite = racerData.stars;
