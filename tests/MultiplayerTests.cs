@@ -100,16 +100,19 @@ public class MultiplayerTests
 		string folder = Play.NewDataFolder();
 		string[] screens = Regex.Split(Play.RunIn(folder, "loader", ToOnlineMode("tap MapController.buttonFindClicked", "wait 7", "tap InputController.homeClicked", "wait 2",
 			"press /MultiPlayerRooms/Container/Rooms/Room(Clone) 4", "show", "press /Popup/Container/Button2", "wait 1", "press /MultiPlayerRooms/Container/Rooms/Room(Clone)",
+			"tap MultiPlayerMatchingController.ButtonRandomOpponentClicked", "tap MultiPlayerMatchingController.ButtonCancelSearchClicked", "show",
 			"tap MultiPlayerMatchingController.ButtonRandomOpponentClicked", "show", "wait 3", "show", "wait 4", "show")), "scene ");
 		Assert.Contains("text /MultiPlayerRooms/Container/Rooms/Room(Clone)/NameLabel: Legend", screens[1]);
 		Assert.Contains("text /MultiPlayerRooms/Container/Rooms/Room(Clone)/BetText: 1,600", screens[1]);
 		Assert.Contains("text /Popup/Container/Message: This room is on the Desert map. Unlock Desert now for 5000 coins?", screens[1]);
 		Assert.DoesNotContain("MultiPlayerRooms", screens[2]);
-		Assert.Contains("text /MultiPlayerMatching/Container/SelfCountry: United States", screens[2]);
-		Assert.Contains("text /MultiPlayerMatching/Container/Searching: Searching...", screens[2]);
-		Assert.Contains("text /MultiPlayerMatching/Container/OpponentName: Rider", screens[3]);
-		Assert.Contains("text /MultiPlayerMatching/Container/ButtonRace: RACE", screens[3]);
-		Assert.StartsWith("game", screens[4]);
+		Assert.Contains("text /MultiPlayerMatching/Container/ButtonFind: FIND OPPONENT", screens[2]);
+		Assert.DoesNotContain("Searching", screens[2]);
+		Assert.Contains("text /MultiPlayerMatching/Container/SelfCountry: United States", screens[3]);
+		Assert.Contains("text /MultiPlayerMatching/Container/Searching: Searching...", screens[3]);
+		Assert.Contains("text /MultiPlayerMatching/Container/OpponentName: Rider", screens[4]);
+		Assert.Contains("text /MultiPlayerMatching/Container/ButtonRace: RACE", screens[4]);
+		Assert.StartsWith("game", screens[5]);
 		string prefs = BootTests.Prefs(folder);
 		Assert.Contains("\"coins\":23000", prefs);
 		Assert.Contains("\"Desert_Day_Unlocked\":1", prefs);

@@ -128,6 +128,7 @@ public class MultiPlayerMatchingController: MonoBehaviour
 	public void ButtonCancelSearchClicked()
 	{		
 		SearchingGO.SetActive( false );
+		ButtonFind.SetActive( true );
 		MultiplayerConnection.Instance.CancelFindRandomOpponent();
 
 		if( loadUserImageEnumerator != null )
