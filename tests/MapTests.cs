@@ -57,7 +57,7 @@ public class MapTests
 		Assert.Contains("text /Customize/container/prize: 1.04c", output);
 		Assert.Contains("text /Customize/container/prize: 1.15c", output);
 		Assert.Contains("text /Customize/container/prizeTitle: Big prize", output);
-		Assert.Matches("text /Customize/container/prize: .*6373", output);
+		Assert.Contains("text /Customize/container/prize: 6,373C", output);
 		Assert.Contains("scene game", output);
 		string prefs = BootTests.Prefs(folder);
 		Assert.Contains("\"lastSelectedGameMode\":\"Customizable\"", prefs);

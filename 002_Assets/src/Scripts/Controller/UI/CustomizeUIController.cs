@@ -298,7 +298,7 @@ public class CustomizeUIController : MonoBehaviour
                 score *= 1.2f;
             }
             prizeCoin = (int)score;
-            prizeText.text = prizeCoin.ToString("N0C");
+            prizeText.text = prizeCoin.ToString("N0") + "C";
             prizeTitle.text = I2.Loc.ScriptLocalization.bigprize;
         }
         else
