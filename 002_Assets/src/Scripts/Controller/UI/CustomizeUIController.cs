@@ -128,7 +128,7 @@ public class CustomizeUIController : MonoBehaviour
             }
         }
 
-        raceModeChanged(isRacing ? raceMode.ToString() : "free");
+        raceModeChanged(isRacing ? raceMode.ToString().ToLower() : "free");
     }
 
     public void display()
@@ -596,7 +596,7 @@ public class CustomizeUIController : MonoBehaviour
 
     void OnLocalize()
     {
-        raceModeChanged(isRacing ? raceMode.ToString() : "free");
+        raceModeChanged(isRacing ? raceMode.ToString().ToLower() : "free");
         calculatePrize();
     }
 }
