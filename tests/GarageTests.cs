@@ -92,7 +92,7 @@ public class GarageTests
 		string last = LastShow(output);
 		Assert.Contains("/upgrades/maxSpeedLevel: 5/5", last);
 		Assert.Contains("/upgrades/maxSpeedPrice: Done", last);
-		Assert.Contains("/properties/maxSpeed: 245", last);
+		Assert.Contains("/properties/maxSpeed: 244", last);
 		Assert.Contains("/upgrades/nitroLevel: 2/5", last);
 		Assert.Contains("/properties/nitro: 6", last);
 		Assert.Contains("You don't have enough coins for this upgrade.", last);

@@ -102,7 +102,7 @@ public class CarData
     {
         get
         {
-            return maxSpeed + maxSpeedUpgradeLevel * maxSpeedUpgradeFactor * 0.031f;
+            return maxSpeed + maxSpeedUpgradeLevel * maxSpeedUpgradeFactor * 0.030f;
         }
     }
 
