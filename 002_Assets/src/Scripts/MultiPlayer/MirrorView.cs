@@ -10,7 +10,7 @@ public class MirrorView : MonoBehaviour
     public int m_TextureSize = 256;
 
 
-    void Start()
+    void OnEnable()
     {
         cam.hideFlags = HideFlags.HideAndDontSave;
 
