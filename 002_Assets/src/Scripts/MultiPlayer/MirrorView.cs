@@ -12,7 +12,7 @@ public class MirrorView : MonoBehaviour
 
     void OnEnable()
     {
-        cam.hideFlags = HideFlags.HideAndDontSave;
+        cam.hideFlags = HideFlags.None;
 
         m_ReflectionTexture = new RenderTexture(m_TextureSize, m_TextureSize, 8);
         m_ReflectionTexture.name = "__MirrorReflection" + GetInstanceID();
