@@ -41,7 +41,7 @@ public class MultiPlayerRenderCamera : MonoBehaviour
         carController.setDecal(carController.carData.availableDecals[carData.DecalID]);
         carController.setTires(carController.carData.availableTires[carData.TireID]);
 
-        RenderTexture rt = new RenderTexture(600, 570, 24, RenderTextureFormat.ARGB32);
+        RenderTexture rt = RenderTexture.GetTemporary(600, 570, 24, RenderTextureFormat.ARGB32);
         Texture2D temp = new Texture2D(600, 570, TextureFormat.ARGB32, false);
         RenderTexture.active = rt;
         camOrtho.targetTexture = rt;
@@ -49,6 +49,7 @@ public class MultiPlayerRenderCamera : MonoBehaviour
         camOrtho.Render();
         temp.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
         temp.Apply();
+        RenderTexture.ReleaseTemporary(rt);
         Destroy(carGO);
 
         return temp;
