@@ -168,6 +168,7 @@ public class MultiPlayerMatchingController: MonoBehaviour
 		SelfWins.text = DataController.instance.wins.ToString();
 
 		RenderCamTextureSet textureSet = new RenderCamTextureSet { orthoTexture = MultiPlayerRenderCamera.instance.getCarTexture( MultiplayerConnection.CarData ) };
+		Destroy( MultiplayerConnection.SelfCarPicture );
 		MultiplayerConnection.SelfCarPicture = textureSet.orthoTexture;
 		MultiplayerConnection.SelfCarTopPicture = textureSet.topTexture;
 		
