@@ -134,6 +134,7 @@ public class MultiplayerConnection : MonoBehaviour {
 		form.AddField("type" , "rematch");
 		var www = new WWW("http://racing-server.example/cmd/findgame" , form);
 		yield return www;
+		IsRematchRequested = false;
 		if(www.error == null)
 		{
 			try
