@@ -89,6 +89,10 @@ public class MultiplayerConnection : MonoBehaviour {
 
 		var www = new WWW("http://racing-server.example/cmd/savegame" , form);
 		yield return www;
+		if(www.error != null)
+		{
+			Debug.Log(www.error);
+		}
 	}
 
 	public static Coroutine FindGameCoroutine;
