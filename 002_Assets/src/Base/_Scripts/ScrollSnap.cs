@@ -135,6 +135,9 @@ public class ScrollSnap : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDr
 
 	public void OnEndDrag(PointerEventData eventData)
 	{
+		if (points == null || pageCount == 0)
+			return;
+
 		// Get closest and jump to it
 		currentElement = FindNearest(scroll.horizontalNormalizedPosition, points);
 
@@ -248,7 +251,7 @@ public class ScrollSnap : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDr
 
 	public void OnDrag(PointerEventData eventData)
 	{
-		if (dragInit)
+		if (dragInit && points != null)
 		{
 			dragStartNearest = FindNearest(scroll.horizontalNormalizedPosition, points);
 			dragInit = false;
