@@ -75,6 +75,7 @@ public class MenuController : MonoBehaviour
     public GameObject dailyLoginRewardButton;
 
     IEnumerator playNowAnimationEnumerator = null;
+    IEnumerator startupActionEnumerator = null;
     static bool didAskForReview = false;
 
     Vector2 logoRectPos;
@@ -159,6 +160,8 @@ public class MenuController : MonoBehaviour
             {
                 checkHighlights();
             }
+
+            executeNextStartupAction();
 
             checkIfReviewShouldBeAsked();
 
@@ -297,7 +300,12 @@ public class MenuController : MonoBehaviour
     
     public static void executeNextStartupAction()
     {
-        instance.StartCoroutine(instance.executeNextStartupActionIEnumerator());
+        if(instance.startupActionEnumerator != null)
+        {
+            instance.StopCoroutine(instance.startupActionEnumerator);
+        }
+        instance.startupActionEnumerator = instance.executeNextStartupActionIEnumerator();
+        instance.StartCoroutine(instance.startupActionEnumerator);
     }
 
     IEnumerator executeNextStartupActionIEnumerator()
