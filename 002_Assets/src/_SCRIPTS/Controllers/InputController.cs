@@ -151,7 +151,7 @@ public class InputController : MonoBehaviour
 		{
 			DataController.instance.cameraMode = CameraMode.FRONT;
 		}
-		else if (DataController.instance.cameraMode != CameraMode.FRONT)
+		else if (DataController.instance.cameraMode == CameraMode.FRONT)
 		{
 			DataController.instance.cameraMode = CameraMode.TOP;
 		}
