@@ -63,8 +63,9 @@ public class RaceTests
 	public void CareerRaceIsWonOnDistanceUnlocksTheTimedRaceWhoseBonusIsPaid()
 	{
 		string folder = Folder();
-		string first = Map(folder, CareerRace(45));
+		string first = Map(folder, new[] { "tap SettingsController.speedUnitChanged False" }.Concat(CareerRace(45)).ToArray());
 		Assert.Contains("text /Racing/Container/Title: 1. Race", first);
+		Assert.Matches("text /InGame/Container/Distance: 0\\.[0-9]{2}/1\\.24", first);
 		Assert.Contains("text /Racing/Container/Bonus: Finish without crashing", first);
 		Assert.Contains("text /Racing/RaceEnd/Win: You win", first);
 		Assert.Contains("text /Racing/RaceEnd/racers/2/name: Jack", first);

@@ -429,7 +429,7 @@ public class InGameController : MonoBehaviour
 
         if(ApplicationController.currentGameType == GameType.Racing && RacingController.instance.currentRace.distance > 0)
         {
-            distanceValueLabel.text = distanceValueLabel.text + "/" + string.Format("{0:0.00}", RacingController.instance.currentRace.distance * 0.001f);
+            distanceValueLabel.text = distanceValueLabel.text + "/" + string.Format("{0:0.00}", RacingController.instance.currentRace.distance * 0.001f * (speedUnitKMH ? 1 : 0.6213712f));
         }
 
         //multiplier
