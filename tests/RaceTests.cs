@@ -138,7 +138,7 @@ public class RaceTests
 	public void PauseRestartResumeCameraSwitchAndHomeInAPoliceChase()
 	{
 		string folder = Folder();
-		string output = Ride(folder, "Police", "wait 0.5", "key UpArrow down", "wait 6", "key C down", "key C up", "tap InputController.pauseClicked", "show",
+		string output = Ride(folder, "Police", "wait 0.5", "key UpArrow down", "wait 6", "key C down", "key C up", "key C down", "key C up", "key C down", "key C up", "tap InputController.pauseClicked", "show",
 			"tap InputController.restartClicked", "wait 0.1", "show", "press /Popup/Container/Button2", "wait 0.1", "show", "wait 3",
 			"key Escape down", "key Escape up", "show", "key Escape down", "key Escape up", "wait 0.1", "show", "wait 1.5", "show",
 			"tap InputController.pauseClicked", "tap InputController.homeClicked", "wait 2", "show");
@@ -156,7 +156,7 @@ public class RaceTests
 		Assert.Contains("text /InGame/Container/Timer: GO!", shows[8]);
 		Assert.Contains("Game Abandoned:Police:Game is not Over", output);
 		Assert.Contains("scene mainmenu", output);
-		Assert.Contains("\"cameraMode\":2", BootTests.Prefs(folder));
+		Assert.Contains("\"cameraMode\":4", BootTests.Prefs(folder));
 		Assert.DoesNotContain("Exception", output);
 	}
 
