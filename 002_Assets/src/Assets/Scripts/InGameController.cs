@@ -52,7 +52,7 @@ public class InGameController : MonoBehaviour
     private bool highSpeedIsActive = false;
     private bool wrongWayIsActive = false;
 
-    private Color nearPassColor = new Color(117, 206, 130);
+    private Color nearPassColor = new Color32(117, 206, 130, 255);
 
     private Color greenColor = new Color(0.3f, 0.73f, 0f);
 
