@@ -520,6 +520,7 @@ public class RacingUIController : MonoBehaviour
         if (state == RaceState.Win)
         {
             isWin = true;
+            winnerFinalTime = this.racerCursors[0].finalTime;
         }
         else if (state == RaceState.Lost)
         {
