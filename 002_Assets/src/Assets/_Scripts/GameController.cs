@@ -573,6 +573,7 @@ public class GameController : MonoBehaviour {
         currentOppositeLaneDuration = 0.0f;
         currentHighSpeedDuration = 0.0f;
         finalWrongLaneDuration = 0.0f;
+        finalMaxSpeed = 0.0f;
 
         isfrontLiftActive = false;
 
