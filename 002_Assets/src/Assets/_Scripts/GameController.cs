@@ -1231,7 +1231,10 @@ public class GameController : MonoBehaviour {
                 string race = carController.carData.model + "-" + carData.maxSpeedUpgradeLevel + "-" +
                     carData.accelerationUpgradeLevel + "-" + carData.handlingUpgradeLevel + "-" +
                     carData.brakingUpgradeLevel + "-" + carData.nitroUpgradeLevel;
-                GGAnalytics.instance.SendProgressionEvent(GameAnalyticsSDK.GAProgressionStatus.Start, "Racing" + ApplicationController.currentLevelType.ToString(), "Race " + RacingController.instance.currentRace.id, race);
+                if(ApplicationController.currentGameType == GameType.Racing)
+                {
+                    GGAnalytics.instance.SendProgressionEvent(GameAnalyticsSDK.GAProgressionStatus.Start, "Racing" + ApplicationController.currentLevelType.ToString(), "Race " + RacingController.instance.currentRace.id, race);
+                }
             }
         }
     }
