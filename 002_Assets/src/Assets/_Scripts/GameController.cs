@@ -1166,7 +1166,7 @@ public class GameController : MonoBehaviour {
             }, PopupButtonColor.YELLOW);
         }
     }
-    private static IEnumerator rematchEnumerator, opponentRematchEnumerator;
+    private IEnumerator rematchEnumerator, opponentRematchEnumerator;
 
     public void rematchCancelButtonClicked()
     {
