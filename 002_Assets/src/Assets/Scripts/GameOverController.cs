@@ -249,7 +249,7 @@ public class GameOverController : MonoBehaviour
     DataController.instance.addCoins(totalCoins, CoinTransactionType.SINGLEPLAYER);
     
     if(PGS.IsSignedIn){
-      PGS.IncrementEvent("YOUR_EVENT_ID_PLAY_COUNT", totalCoins);
+      PGS.IncrementEvent("YOUR_EVENT_ID_PLAY_COUNT", 1);
       PGS.IncrementEvent("YOUR_EVENT_ID_LANE_DRIVING", GameController.getFinalNearPass());
       PGS.IncrementEvent("YOUR_EVENT_ID_PERSISTANCE", Mathf.RoundToInt(GameController.getFinalDistance()));
       PGS.IncrementEvent("YOUR_EVENT_ID_THRUST", Mathf.RoundToInt(GameController.finalHighspeedDuration));
