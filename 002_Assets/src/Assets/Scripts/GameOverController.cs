@@ -267,7 +267,7 @@ public class GameOverController : MonoBehaviour
     if(PGS.IsSignedIn){
       PGS.SubmitScore("YOUR_LEADERBOARD_ID_OVERALL", (long)GameController.getFinalScore(), string.Empty);
       PGS.SubmitScore("YOUR_LEADERBOARD_ID_TOP_SPEED", (long)GameController.getFinalMaxSpeed(), string.Empty);
-      PGS.SubmitScore("YOUR_LEADERBOARD_ID_TOTAL_KMS", (long)GameController.getFinalDistance() * 100, string.Empty);
+      PGS.SubmitScore("YOUR_LEADERBOARD_ID_TOTAL_KMS", (long)(GameController.getFinalDistance() * 100), string.Empty);
     }
     
     if(DataController.instance.highscore < (int)GameController.getFinalScore() && ApplicationController.currentGameType != GameType.Racing && ApplicationController.currentGameType != GameType.Multiplayer){
