@@ -45,7 +45,7 @@ public class RaceTests
 	[Fact]
 	public void EndlessRaceCountsDownScoresNearPassesAndEndsAfterTheSecondCrash()
 	{
-		string output = Ride(Folder(), "Missions", driveBetweenLanes.Concat(new[] { "show", "wait 20", "show",
+		string output = Ride(Folder(), "Missions", new[] { "wait 0.1", "show" }.Concat(driveBetweenLanes).Concat(new[] { "show", "wait 20", "show",
 			"axis Horizontal 1", "wait 2", "show", "tap ExtraLifeUIController.buttonContinueClicked", "wait 3", "show" }).ToArray());
 		Assert.Contains("text /InGame/Container/Timer: 3", output);
 		Assert.Contains("text /InGame/Container/Timer: GO!", output);
@@ -63,7 +63,7 @@ public class RaceTests
 	public void CareerRaceIsWonOnDistanceUnlocksTheTimedRaceWhoseBonusIsPaid()
 	{
 		string folder = Folder();
-		string first = Map(folder, new[] { "tap SettingsController.speedUnitChanged False" }.Concat(CareerRace(45)).ToArray());
+		string first = Map(folder, new[] { "tap SettingsController.speedUnitChanged False" }.Concat(CareerRace(46)).ToArray());
 		Assert.Contains("text /Racing/Container/Title: 1. Race", first);
 		Assert.Matches("text /InGame/Container/Distance: 0\\.[0-9]{2}/1\\.24", first);
 		Assert.Contains("text /Racing/Container/Bonus: Finish without crashing", first);
@@ -76,7 +76,7 @@ public class RaceTests
 		Assert.Contains("scene mainmenu", first.Substring(first.IndexOf("open GameOverController")));
 		Assert.Contains("\"Village_currentRace\":1", BootTests.Prefs(folder));
 
-		string second = Map(folder, CareerRace(60));
+		string second = Map(folder, CareerRace(75));
 		Assert.Contains("text /Racing/Container/Title: 2. Time Trial", second);
 		Assert.Contains("text /Racing/Container/Timer: 01:30:00", second);
 		Assert.Contains("progression event: Complete RacingVillage Race 1", second);
@@ -90,7 +90,7 @@ public class RaceTests
 	{
 		string output = Map(Folder(), Customized("timed", "tap CustomizeUIController.raceTimeChanged 10").Concat(new[] { "wait 12", "show", "tap InputController.homeClicked", "wait 2",
 			"tap MenuController.buttonGarageClicked", "tap GarageController.buttonNextClicked" }).Concat(Customized("elimination", "tap CustomizeUIController.racerCountChanged 1",
-			"tap CustomizeUIController.raceTimeChanged 10")).Concat(new[] { "key UpArrow down", "wait 12", "show" }).ToArray());
+			"tap CustomizeUIController.raceTimeChanged 10")).Concat(new[] { "key UpArrow down", "wait 13", "show" }).ToArray());
 		string timed = output.Substring(0, output.IndexOf("Game Abandoned"));
 		Assert.Contains("text /Racing/RaceEnd/Lose: You lose", timed);
 		Assert.Contains("text /Racing/Container/Timer: 00:00:00", timed);

@@ -258,6 +258,7 @@ public class InGameController : MonoBehaviour
             yield return false;
         }
 
+        begin = Time.realtimeSinceStartup;
         while (Time.realtimeSinceStartup < begin + duration1)
         {
             yield return false;
