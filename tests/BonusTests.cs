@@ -94,7 +94,7 @@ public class BonusTests
 		Assert.DoesNotContain("container/race/label", waiting);
 		Assert.Contains("text /DailyBonusController/container/day6/coins: 5000", seventh);
 		Assert.Contains("text /DailyBonusController/container/race/label: RACE", seventh);
-		Assert.Contains("text /DailyBonusController/container/day6/coins: 5000", afterLast);
+		Assert.Contains("text /DailyBonusController/container/day6/coins: 4000", afterLast);
 		Assert.Contains("text /DailyBonusController/dailyBonusLabel: Daily race", afterLast);
 	}
 

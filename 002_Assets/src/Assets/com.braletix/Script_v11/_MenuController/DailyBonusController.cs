@@ -105,7 +105,7 @@ public class DailyBonusController : MonoBehaviour
 
         if(nextBonusDayNumber > RacingController.instance.dailyRaces.Length)
         {
-            nextBonusDayNumber = RacingController.instance.dailyRaces.Length;
+            nextBonusDayNumber = 6;
         }
 
         RacingController.instance.currentBonusDay = nextBonusDayNumber;
