@@ -1105,7 +1105,7 @@ public class CarController : MonoBehaviour {
             playMuzzle();
         }
 
-        if (currentSpeed < speedAtGears[currentGear] - 20)
+        if (currentSpeed < speedAtGears[currentGear] - 20 && currentGear > 1)
         {
             if (currentGear > 1)
             {
