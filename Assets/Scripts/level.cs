@@ -15,7 +15,7 @@ public class level : MonoBehaviour
 	void OnEnable ()
 	{
 		
-		GarnodorManager.giftsLoadedEvent += hede;
+		GarnodorManager.giftsLoadedEvent += giftsLoaded;
 		GarnodorManager.requestReceivedEvent += received;
 		GarnodorManager.snapshotListUserRequestedNewSnapshotEvent += snapshotListUserRequestedNewSnapshotEvent;
 		GarnodorManager.snapshotListUserSelectedSnapshotEvent += snapshotListUserSelectedSnapshotEvent;
@@ -24,7 +24,7 @@ public class level : MonoBehaviour
 
 	void OnDisable ()
 	{
-		GarnodorManager.giftsLoadedEvent -= hede;
+		GarnodorManager.giftsLoadedEvent -= giftsLoaded;
 		GarnodorManager.requestReceivedEvent -= received;
 		GarnodorManager.snapshotListUserRequestedNewSnapshotEvent -= snapshotListUserRequestedNewSnapshotEvent;
 		GarnodorManager.snapshotListUserSelectedSnapshotEvent -= snapshotListUserSelectedSnapshotEvent;
@@ -62,7 +62,7 @@ public class level : MonoBehaviour
 				PGS.LoadSnapshot (data.Name);
 	}
 	
-	private void hede(List<CyraRex.GiftRequest> requests)
+	private void giftsLoaded(List<CyraRex.GiftRequest> requests)
 	{
 		gifts = requests;
 	}
