@@ -43,9 +43,9 @@ public class level : MonoBehaviour
 		
 	private void loadSnapshotSucceededEvent (Snapshot snapshot)
 	{
-		char[] transform = new char[snapshot.Data.Length/2];
-		Buffer.BlockCopy (snapshot.Data, 0, transform, 0, snapshot.Data.Length);
-		data = new string(transform);
+		char[] chars = new char[snapshot.Data.Length/2];
+		Buffer.BlockCopy (snapshot.Data, 0, chars, 0, snapshot.Data.Length);
+		data = new string(chars);
 	}
 
 	private void snapshotListUserRequestedNewSnapshotEvent ()
