@@ -50,9 +50,8 @@ public class level : MonoBehaviour
 
 	private void snapshotListUserRequestedNewSnapshotEvent ()
 	{
-		string b = data;
-		byte[] nativeData = new byte[b.Length * 2];
-		Buffer.BlockCopy (b.ToCharArray (), 0, nativeData, 0, nativeData.Length);
+		byte[] nativeData = new byte[data.Length * 2];
+		Buffer.BlockCopy (data.ToCharArray (), 0, nativeData, 0, nativeData.Length);
 		PGS.SaveSnapshot (filename, true, nativeData, "deneme bir iki");
 
 	}
