@@ -56,9 +56,9 @@ public class level : MonoBehaviour
 
 	}
 
-	private void snapshotListUserSelectedSnapshotEvent (SnapshotMetadata data)
+	private void snapshotListUserSelectedSnapshotEvent (SnapshotMetadata metadata)
 	{
-				PGS.LoadSnapshot (data.Name);
+				PGS.LoadSnapshot (metadata.Name);
 	}
 	
 	private void giftsLoaded(List<CyraRex.GiftRequest> requests)
