@@ -287,7 +287,7 @@ public class AIController : MonoBehaviour
 			
 			this.topSpeed = this.maxSpeed * this.trafficSpeed;
 			
-			if(this.trafficMobility <= speedFactor) {
+			if(this.trafficMobility <= 0.4f) {
 				this.topSpeed = Mathf.Clamp(this.topSpeed, 0f, 200f);
 			}
 
@@ -913,7 +913,7 @@ public class AIController : MonoBehaviour
 						this.laneChangeMovementBeginTime = Time.time;
 						this.laneChangeDuration *= 0.5f;
 						this.previousLanePosition = this.aiTransform.position.x;
-						this.nextLanePosition = TrafficController.lanePositions[this.targetLaneIndex] + ((this.level > 2) ? Random.Range(-0.4f, speedFactor) : 0);
+						this.nextLanePosition = TrafficController.lanePositions[this.targetLaneIndex] + ((this.level > 2) ? Random.Range(-0.4f, 0.4f) : 0);
 					}
 				}
 				
