@@ -353,15 +353,15 @@ public class AIController : MonoBehaviour
 			targetSpeed = this.topSpeed;
 		}
 		
-		bool isSwitching;
-		if(this.trafficController.getNextCar(this, out distance, out frontCarSpeed, out isSwitching)) {
+		bool isFrontPolice;
+		if(this.trafficController.getNextCar(this, out distance, out frontCarSpeed, out isFrontPolice)) {
 			if(this.isSameDirection) {
 				distanceToFrontCar = distance - this.positionZ - this.halfLength;
 			}
 			else {
 				distanceToFrontCar = this.positionZ - this.halfLength - distance;
 			}
-			if(isSwitching) {
+			if(isFrontPolice) {
 				lane1Switch = true;
 				lane2Switch = true;
 			}
