@@ -876,10 +876,10 @@ public class AIController : MonoBehaviour
 							}
 						}
 					}
-					float lightState = Time.time - this.laneChangeMovementBeginTime;
+					float blinkTime = Time.time - this.laneChangeMovementBeginTime;
 					if(this._canBlink) {
 						if(this.nextLanePosition < this.previousLanePosition) {
-							if(lightState % (blinkerDuration * 2) < blinkerDuration) {
+							if(blinkTime % (blinkerDuration * 2) < blinkerDuration) {
 								if(!this.blinkerLeft.enabled)
 									this.blinkerLeft.enabled = true;
 							}
@@ -888,7 +888,7 @@ public class AIController : MonoBehaviour
 							}
 						}
 						else {
-							if(lightState % (blinkerDuration * 2) < blinkerDuration) {
+							if(blinkTime % (blinkerDuration * 2) < blinkerDuration) {
 								if(!this.blinkerRight.enabled)
 									this.blinkerRight.enabled = true;
 							}
