@@ -518,8 +518,8 @@ public class TrafficController : MonoBehaviour {
         float checkPositionZ2 = aiPositionZ + 1f;
         float aiPositionZ3 = 0f;
         float aiPositionZ4 = 0f;
-        float minDistance = float.MaxValue;
         float minDistanceSpeed = float.MaxValue;
+        float minDistance = float.MaxValue;
         bool clearArea = true;
         float speedDifference;
         float speedDifference2;
@@ -533,9 +533,9 @@ public class TrafficController : MonoBehaviour {
                     clearArea = false;
                     break;
                 }
-                if (aiPositionZ4 > aiPositionZ && aiPositionZ4 < minDistanceSpeed) {
-                    minDistanceSpeed = aiPositionZ4;
-                    minDistance = activeAI[i].speed;
+                if (aiPositionZ4 > aiPositionZ && aiPositionZ4 < minDistance) {
+                    minDistance = aiPositionZ4;
+                    minDistanceSpeed = activeAI[i].speed;
                 }
             }
         }
@@ -546,14 +546,14 @@ public class TrafficController : MonoBehaviour {
             aiPositionZ4 = carController.getPosition().z - carController.halfLength;
             if (aiPositionZ3 >= checkPositionZ - speedDifference && aiPositionZ4 <= checkPositionZ2 + speedDifference2) {
                 clearArea = false;
-            } else if (aiPositionZ4 > aiPositionZ && aiPositionZ4 < minDistanceSpeed) {
-                minDistanceSpeed = aiPositionZ4;
-                minDistance = carController.currentSpeed;
+            } else if (aiPositionZ4 > aiPositionZ && aiPositionZ4 < minDistance) {
+                minDistance = aiPositionZ4;
+                minDistanceSpeed = carController.currentSpeed;
             }
         }
         if (clearArea) {
-            distance = minDistanceSpeed;
-            speed = minDistance;
+            distance = minDistance;
+            speed = minDistanceSpeed;
             return true;
         }
         speed = 0f;
