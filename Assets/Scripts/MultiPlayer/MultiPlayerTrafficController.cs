@@ -75,8 +75,7 @@ public class MultiPlayerTrafficController: TrafficController
 
 	float sinPosition (AIController ai)
 	{
-		float sin = ((Mathf.Sin ((GameController.gameTime + ai.multiplayerSinOffset) * 0.1f) + 1f) / 2f) * (ai.multiplayerPositionMax - ai.multiplayerPositionMin) + ai.multiplayerPositionMin;
-		return sin;
+		return ((Mathf.Sin ((GameController.gameTime + ai.multiplayerSinOffset) * 0.1f) + 1f) / 2f) * (ai.multiplayerPositionMax - ai.multiplayerPositionMin) + ai.multiplayerPositionMin;
 	}
 
 	public override void moveTraffic(float offset){
