@@ -308,20 +308,20 @@ public class GameOverController : MonoBehaviour
 
   void Update(){
     if(Time.time > coinAnimationStartTime && Time.time < coinAnimationEndTime){
-      float xpAmount = Mathf.Lerp(0, (int)earnedXP, (Time.time - coinAnimationStartTime) / 0.5f);
+      float xpAmount = Mathf.Lerp(0, earnedXP, (Time.time - coinAnimationStartTime) / 0.5f);
 
       levelXPLabel.text = "+" + (int)xpAmount + "C";
-      levelLabel.text = ((int)(DataController.instance.playerLevel)).ToString();
+      levelLabel.text = DataController.instance.playerLevel.ToString();
       levelBar.fillAmount = DataController.instance.xpPercent;
 
-      scoreCoinsLabel.text = Mathf.Lerp(0, (int)scoreCoins, (Time.time - coinAnimationStartTime) / 0.5f).ToString("N0") + "C";
-      eliminateCoinsLabel.text = "+" + Mathf.Lerp(0, (int)eliminateCoins, (Time.time - coinAnimationStartTime - 0.2f) / 0.5f).ToString("N0") + "C";
-      distanceCoinsLabel.text = "+" + Mathf.Lerp(0, (int)distanceCoins, (Time.time - coinAnimationStartTime - 0.4f) / 0.5f).ToString("N0") + "C";
-      nearpassCoinsLabel.text = "+" + Mathf.Lerp(0, (int)nearpassCoins, (Time.time - coinAnimationStartTime - 0.6f) / 0.5f).ToString("N0") + "C";
-      highspeedCoinsLabel.text = "+" + Mathf.Lerp(0, (int)highspeedCoins, (Time.time - coinAnimationStartTime - 0.8f) / 0.5f).ToString("N0") + "C";
-      frontliftCoinsLabel.text = "+" + Mathf.Lerp(0, (int)frontliftCoins, (Time.time - coinAnimationStartTime - 1.0f) / 0.5f).ToString("N0") + "C";
-      wronglaneCoinsLabel.text = "+" + Mathf.Lerp(0, (int)wronglaneCoins, (Time.time - coinAnimationStartTime - 1.2f) / 0.5f).ToString("N0") + "C";
-      totalCoinsLabel.text = Mathf.Lerp(0, (int)totalCoins, (Time.time - coinAnimationStartTime) / 1.7f).ToString("N0") + "C";
+      scoreCoinsLabel.text = Mathf.Lerp(0, scoreCoins, (Time.time - coinAnimationStartTime) / 0.5f).ToString("N0") + "C";
+      eliminateCoinsLabel.text = "+" + Mathf.Lerp(0, eliminateCoins, (Time.time - coinAnimationStartTime - 0.2f) / 0.5f).ToString("N0") + "C";
+      distanceCoinsLabel.text = "+" + Mathf.Lerp(0, distanceCoins, (Time.time - coinAnimationStartTime - 0.4f) / 0.5f).ToString("N0") + "C";
+      nearpassCoinsLabel.text = "+" + Mathf.Lerp(0, nearpassCoins, (Time.time - coinAnimationStartTime - 0.6f) / 0.5f).ToString("N0") + "C";
+      highspeedCoinsLabel.text = "+" + Mathf.Lerp(0, highspeedCoins, (Time.time - coinAnimationStartTime - 0.8f) / 0.5f).ToString("N0") + "C";
+      frontliftCoinsLabel.text = "+" + Mathf.Lerp(0, frontliftCoins, (Time.time - coinAnimationStartTime - 1.0f) / 0.5f).ToString("N0") + "C";
+      wronglaneCoinsLabel.text = "+" + Mathf.Lerp(0, wronglaneCoins, (Time.time - coinAnimationStartTime - 1.2f) / 0.5f).ToString("N0") + "C";
+      totalCoinsLabel.text = Mathf.Lerp(0, totalCoins, (Time.time - coinAnimationStartTime) / 1.7f).ToString("N0") + "C";
     }
   }
   
@@ -427,7 +427,7 @@ public class GameOverController : MonoBehaviour
     DataController.instance.addXP(earnedXP);
     
     levelXPLabel.text = "+0C";
-    levelLabel.text = ((int)(DataController.instance.playerLevel)).ToString();
+    levelLabel.text = DataController.instance.playerLevel.ToString();
     levelBar.fillAmount = DataController.instance.xpPercent;
     
     scoreCoinsLabel.text = "+0C";
