@@ -1314,7 +1314,7 @@ public class GameController : MonoBehaviour {
         finalDistance = carController.getDistance();
         finalScore = selfScore;
         finalEliminatedPolice = eliminatedPolice;
-        finalXP = (int)((float)selfScore * 0.0033f);
+        finalXP = (int)(selfScore * 0.0033f);
     }
 
     public void displayGameOver()
