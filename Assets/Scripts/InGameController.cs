@@ -160,8 +160,8 @@ public class InGameController : MonoBehaviour
 
         if (CameraController.instance.currentCameraSettings.mode == CameraMode.NORMAL)
         {
-            Vector3 vec = Camera.main.WorldToViewportPoint(carController.transform.position);
-            return new Vector2((vec.x + 0.1f * direction) * nearPassContainer.rect.width, 220);
+            Vector3 viewportPos = Camera.main.WorldToViewportPoint(carController.transform.position);
+            return new Vector2((viewportPos.x + 0.1f * direction) * nearPassContainer.rect.width, 220);
         }
         else if (CameraController.instance.currentCameraSettings.mode == CameraMode.FRONT)
         {
