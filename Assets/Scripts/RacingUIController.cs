@@ -769,11 +769,11 @@ public class RacingUIController : MonoBehaviour
     private int getRacePosition(int racerIndex)
     {
         var cursorArray = racerCursors;
-        var playerCursor = this.carController;
+        var playerCar = this.carController;
         int racerCursorCount = cursorArray.Length;
 
         int racePosition = 1;
-        float currentDistance = (racerIndex == 0 ? playerCursor.getDistance() : cursorArray[racerIndex].aiController.getDistance());
+        float currentDistance = (racerIndex == 0 ? playerCar.getDistance() : cursorArray[racerIndex].aiController.getDistance());
 
         // 자신보다 앞서가는 Cursor 가 몇 개인지 확인한다.
         for (int i = 0; i < racerCursorCount; ++i)
@@ -781,7 +781,7 @@ public class RacingUIController : MonoBehaviour
             if (cursorArray[i].eliminated)
                 continue;
 
-            float checkDistance = (i == 0 ? playerCursor.getDistance() : cursorArray[i].aiController.getDistance());
+            float checkDistance = (i == 0 ? playerCar.getDistance() : cursorArray[i].aiController.getDistance());
 
             if (i != racerIndex && currentDistance < checkDistance)
                 ++racePosition;
