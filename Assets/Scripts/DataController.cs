@@ -189,7 +189,7 @@ public class DataController : MonoBehaviour
 
     public float xpPercent
     {
-        get { return (float) (level - playerLevel); }
+        get { return level - playerLevel; }
     }
 
     public int playerLevel
