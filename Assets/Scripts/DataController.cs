@@ -1316,7 +1316,7 @@ public class DataController : MonoBehaviour
     }
 
     public AccelerationMode accelerationMode {
-        get { return (AccelerationMode) ObscuredPrefs.GetInt("accelerationMode", (int) 0);}
+        get { return (AccelerationMode) ObscuredPrefs.GetInt("accelerationMode", (int) AccelerationMode.MANUEL);}
         set {
             ObscuredPrefs.SetInt("accelerationMode", (int) value);
             if (accelerationChanged != null) accelerationChanged();
