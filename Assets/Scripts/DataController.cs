@@ -465,14 +465,14 @@ public class DataController : MonoBehaviour
     public string referrer {
         get
         {
-            string test = ObscuredPrefs.GetString("referrer", string.Empty);
-            if (test.Equals(string.Empty))
+            string storedReferrer = ObscuredPrefs.GetString("referrer", string.Empty);
+            if (storedReferrer.Equals(string.Empty))
             {
-                if (!test.Equals(string.Empty))
-                    ObscuredPrefs.SetString("referrer", test);
+                if (!storedReferrer.Equals(string.Empty))
+                    ObscuredPrefs.SetString("referrer", storedReferrer);
             }
 
-            return test;
+            return storedReferrer;
         }
         set { ObscuredPrefs.SetString("referrer", value);}
     }
