@@ -1428,7 +1428,7 @@ public class DataController : MonoBehaviour
         int currentPID3 = pushID3;
         int currentPID4 = pushID4;
         int currentPID5 = pushID5;
-        int temp = user_id;
+        int currentUserId = user_id;
         string currentPass = pass;
         int currentVipPoint = vipPoint;
         bool customizableLockedPrefs = customizableModeLocked;
@@ -1445,7 +1445,7 @@ public class DataController : MonoBehaviour
         pushID3 = currentPID3;
         pushID4 = currentPID4;
         pushID5 = currentPID5;
-        user_id = temp;
+        user_id = currentUserId;
         pass = currentPass;
         vipPoint = currentVipPoint;
         customizableModeLocked = customizableLockedPrefs;
