@@ -370,9 +370,7 @@ public class DataController : MonoBehaviour
             total = 5;
         }
 
-        float ratio = total/5;
-
-        return ratio;
+        return total/5;
     }
 
     public int getMaxVipPointForVipLevel(float viplvl)
