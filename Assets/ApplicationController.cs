@@ -224,13 +224,13 @@ public class ApplicationController : MonoBehaviour
 			pricesChanged ();
 		}
 
-		string[] array = new string[purchases.Count];
+		string[] productIds = new string[purchases.Count];
 		for (int i = 0; i < purchases.Count; i++)
 		{
 			Purchase p = purchases[i];
-			array[i] = p.productId;
+			productIds[i] = p.productId;
 		}
-		CyraRex.IAB.consumeProducts(array);
+		CyraRex.IAB.consumeProducts(productIds);
 	}
 
 	public bool checkIfInventoryReady()
