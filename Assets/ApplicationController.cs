@@ -211,12 +211,12 @@ public class ApplicationController : MonoBehaviour
 		ApplicationController.storeItems = new List<StoreItem>();
 		foreach (SkuInfo pd in skuInfos)
 		{
-			StoreItem i = new StoreItem();
-			i.currencyCode = pd.price_currency_code;
-			i.name = pd.title;
-			i.price = (float)pd.price_amount_micros / 1000000f;
-			i.sku = pd.productId;
-			storeItems.Add(i);
+			StoreItem item = new StoreItem();
+			item.currencyCode = pd.price_currency_code;
+			item.name = pd.title;
+			item.price = (float)pd.price_amount_micros / 1000000f;
+			item.sku = pd.productId;
+			storeItems.Add(item);
 			DataController.instance.setPriceOf(pd.productId,pd.price);
 		}
 
