@@ -751,7 +751,7 @@ public class MapController : MonoBehaviour
             float mapBgWidth = mapImage.rectTransform.rect.width;
             float cameraRatio = (float)Screen.width / (float)Screen.height;
             float ratio = mapBgWidth / (mapBgWidth - cameraRatio * 720f);
-            float racePointLocalPosX = ((float)racePointRect.anchoredPosition.x) / mapImage.rectTransform.rect.width;
+            float racePointLocalPosX = racePointRect.anchoredPosition.x / mapImage.rectTransform.rect.width;
             mapScrollPos = 0.5f + (racePointLocalPosX - 0.5f) * ratio;
         }
     }
@@ -908,11 +908,11 @@ public class MapController : MonoBehaviour
         distanceLabel.text = I2.Loc.ScriptLocalization.distance;
         if (DataController.instance.speedUnitKMH)
         {
-            distance.text = (float)currentRace.distance / 1000f + " KM";
+            distance.text = currentRace.distance / 1000f + " KM";
         }
         else
         {
-            distance.text = (float)currentRace.distance / 1609.344f + " MI";
+            distance.text = currentRace.distance / 1609.344f + " MI";
         }
         if (currentRace.raceMode == RaceMode.Normal)
         {
