@@ -262,7 +262,7 @@ public class CustomizeUIController : MonoBehaviour
             if (raceMode == RaceMode.Timed)
             {
                 score += 6000; // Default score of timed
-                score += 1000 * (raceDistance / maxPolice);
+                score += 1000 * (raceDistance / 10f);
                 score *= 1.5f - (raceTime / 450f);
             }
 
@@ -275,7 +275,7 @@ public class CustomizeUIController : MonoBehaviour
             if (raceMode != RaceMode.Timed)
             {
                 score += 500 * racerCount;
-                score += 1000 * (raceDistance / maxPolice);
+                score += 1000 * (raceDistance / 10f);
             }
             score *= raceDifficulty + 1;
             score *= 1f + policeRate * 0.1f;
