@@ -151,10 +151,10 @@ public class DailyLoginBonusController : MonoBehaviour {
         calculateBonus();
 
         // update bonus for each day
-        int temp = 0;
+        int dayNumber = 0;
         for (int i = 0; i < 28; i++)
         {
-            temp = i + 1;
+            dayNumber = i + 1;
             // Get the reward assigned to each daily bonus
             DailyLoginBonus dailyLoginBonus = bonusForDay(i);
             GameObject dayObj = container.transform.GetChild(i).gameObject;
@@ -173,7 +173,7 @@ public class DailyLoginBonusController : MonoBehaviour {
 
 
             // Current day matches the next bonus day
-            if (temp == nextBonusDayNumber && canClaim)
+            if (dayNumber == nextBonusDayNumber && canClaim)
             {
                 GetChild.Object(dayObj, "next_day").SetActive(false);
                 GetChild.Object(dayObj, "current_day").SetActive(true);
@@ -184,7 +184,7 @@ public class DailyLoginBonusController : MonoBehaviour {
                 GetChild.Object(dayObj, "rewardIcon").SetActive(true);
             }
             // Already claimed daily bonus if the current day is lower than the next bonus day
-            else if (temp < nextBonusDayNumber)
+            else if (dayNumber < nextBonusDayNumber)
             {
                 GetChild.Object(dayObj, "next_day").SetActive(false);
                 GetChild.Object(dayObj, "current_day").SetActive(false);
