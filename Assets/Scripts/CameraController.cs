@@ -230,8 +230,8 @@ public class CameraController : MonoBehaviour {
 	}
 
     public void shakeCamera(float carSpeed) {
-        var intensity = Mathf.Clamp((float)carSpeed / 160, 0.1f, 1);
-        var duration = Mathf.Clamp((float)carSpeed / 160, 0.2f, 0.4f);
+        var intensity = Mathf.Clamp(carSpeed / 160, 0.1f, 1);
+        var duration = Mathf.Clamp(carSpeed / 160, 0.2f, 0.4f);
         StartCoroutine(shakeCameraAnim(intensity, duration));
     }
 
