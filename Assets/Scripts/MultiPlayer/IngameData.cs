@@ -66,7 +66,7 @@ public class IngameDataCrash : IngameData
     {
         // Need 11 byte
         // 1byte for DataType = crash & 4byte for time & 4byte for AIIndex & 1byte for collisionType &1byte for carcrashed
-        byte[] array = new byte[11];
+        byte[] array = new byte[LENGTH];
 
         array[0] = DataType; //Crash = 1
 
@@ -106,7 +106,7 @@ public class IngameDataMultiplierChanged : IngameData
     {
         // Need 11 byte
         // 1byte for DataType = multiplier & 4byte for time & 4byte for multiplier & 2 byte for nothing
-        byte[] array = new byte[11];
+        byte[] array = new byte[LENGTH];
 
         array[0] = DataType; //Multiplier = 2
 
@@ -142,7 +142,7 @@ public class IngameDataNitroChanged : IngameData
     {
         // Need 11 byte
         // 1byte for DataType =4 & 4byte for time & 1byte for bool & 5 byte for nothing
-        byte[] array = new byte[11];
+        byte[] array = new byte[LENGTH];
 
         array[0] = DataType; //nitro = 4
 
@@ -179,7 +179,7 @@ public class IngameDataLiftChanged : IngameData
     {
         // Need 11 byte
         // 1byte for DataType = 5 & 4byte for time & 1byte for bool & 5 byte for nothing
-        byte[] array = new byte[11];
+        byte[] array = new byte[LENGTH];
 
         array[0] = DataType; //lift = 5
 
@@ -213,7 +213,7 @@ public class IngameDataFinished : IngameData
     {
         // Need 11 byte
         // 1byte for DataType =3 & 4byte for time & bytes nothing
-        byte[] array = new byte[11];
+        byte[] array = new byte[LENGTH];
 
         array[0] = DataType; //Finished = 3
 
