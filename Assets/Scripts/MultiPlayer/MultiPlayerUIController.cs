@@ -389,10 +389,10 @@ public class MultiPlayerUIController : MonoBehaviour
 			byte[] m_positions = new byte[GameController.multiplayerDataCar.ToArray().Length * 4];
 			Buffer.BlockCopy(GameController.multiplayerDataCar.ToArray(), 0, m_positions, 0, m_positions.Length);
 
-			byte[] m_events = new byte[GameController.multiplayerDataEvents.ToArray().Length * 11];
+			byte[] m_events = new byte[GameController.multiplayerDataEvents.ToArray().Length * IngameData.LENGTH];
 			for (int i = 0; i < GameController.multiplayerDataEvents.Count; i++)
 			{
-				Buffer.BlockCopy(GameController.multiplayerDataEvents[i].Serialize(), 0, m_events, i * 11, 11);
+				Buffer.BlockCopy(GameController.multiplayerDataEvents[i].Serialize(), 0, m_events, i * IngameData.LENGTH, IngameData.LENGTH);
 			}
 			MultiplayerConnection.Instance.SaveGame(m_positions, m_events, isWin, true);
 			GameController.isRecording = false;
