@@ -6,7 +6,7 @@ public class SteeringWheel : MonoBehaviour
 
 	void Start ()
 	{
-		Vector3 vector = camera.ViewportToWorldPoint(new Vector3(0.3f, 0f, wheelTransform.localPosition.z));
-		wheelTransform.position = new Vector3(vector.x, wheelTransform.position.y, wheelTransform.position.z);
+		Vector3 worldPoint = camera.ViewportToWorldPoint(new Vector3(0.3f, 0f, wheelTransform.localPosition.z));
+		wheelTransform.position = new Vector3(worldPoint.x, wheelTransform.position.y, wheelTransform.position.z);
 	}
 }
