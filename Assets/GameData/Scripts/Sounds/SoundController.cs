@@ -64,8 +64,8 @@ public class SoundController : MonoBehaviour
 	{
 		_instance = this;
 
-		GameObject gameObject = new GameObject ();
-		gameObject.name = "AudioPool";
+		GameObject poolRoot = new GameObject ();
+		poolRoot.name = "AudioPool";
 
 		audioList = new Dictionary<AudioType, AudioPool> ();
 		foreach (AudioPool item in pool) {
@@ -75,7 +75,7 @@ public class SoundController : MonoBehaviour
 				AudioClip clip = item.clips [i];
 				GameObject newAudioSource = new GameObject ();
 				newAudioSource.name = clip.name;
-				newAudioSource.transform.SetParent (gameObject.transform);
+				newAudioSource.transform.SetParent (poolRoot.transform);
 				newAudioSource.AddComponent<AudioSource> ();
 				newAudioSource.GetComponent<AudioSource> ().clip = clip;
 				item.sources [i] = newAudioSource.GetComponent<AudioSource> ();
