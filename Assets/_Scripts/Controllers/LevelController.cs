@@ -52,26 +52,26 @@ public class LevelController : MonoBehaviour
 		RenderSettings.fogMode = this.currentWeatherData.fogMode;
 		RenderSettings.fogDensity = this.currentWeatherData.fogDensity;
 		RenderSettings.ambientLight = this.currentWeatherData.ambientColor;
-		LightmapData[] array = new LightmapData[1];
-		array[0] = new LightmapData();
-		array[0].lightmapFar = this.currentWeatherData.lightmapTexture;
+		LightmapData[] lightmaps = new LightmapData[1];
+		lightmaps[0] = new LightmapData();
+		lightmaps[0].lightmapFar = this.currentWeatherData.lightmapTexture;
 		LightmapSettings.lightProbes = this.currentWeatherData.lightprobes;
 		LightmapSettings.lightmapsMode = LightmapsMode.Single;
-		LightmapSettings.lightmaps = array;
+		LightmapSettings.lightmaps = lightmaps;
 		Shader.SetGlobalTexture("_ReflectionTex", this.currentWeatherData.ambientReflection);
 		Shader.SetGlobalTexture("_TrafficReflectionTex", this.currentWeatherData.trafficReflection);
 		Shader.SetGlobalFloat("_Lights", (ApplicationController.currentWeatherType != WeatherType.Day) ? 1 : 0);
 		Shader.SetGlobalFloat("_TrafficLights", (ApplicationController.currentWeatherType != WeatherType.Day) ? 1 : 0);
-		foreach (Transform obj in base.transform.GetComponentsInChildren(typeof(Transform), true))
+		foreach (Transform child in base.transform.GetComponentsInChildren(typeof(Transform), true))
 		{
-			if (obj.name.Contains("halo") || obj.name.Contains("glow"))
+			if (child.name.Contains("halo") || child.name.Contains("glow"))
 			{
-				obj.gameObject.SetActive(ApplicationController.currentWeatherType != WeatherType.Day);
+				child.gameObject.SetActive(ApplicationController.currentWeatherType != WeatherType.Day);
 			}
 		}
-		foreach (LocomotiveController component in base.transform.GetComponentsInChildren(typeof(LocomotiveController), true))
+		foreach (LocomotiveController locomotive in base.transform.GetComponentsInChildren(typeof(LocomotiveController), true))
 		{
-			component.transform.SetParent(null);
+			locomotive.transform.SetParent(null);
 		}
 		this.prepareTiles();
 		base.gameObject.isStatic = true;
