@@ -104,11 +104,11 @@ public class LevelController : MonoBehaviour
 		bool firstPassDone = false;
 		int tileIndex = 0;
 		float position = 0f;
-		GameObject gameObject = UnityEngine.Object.Instantiate(tiles[0].gameObject) as GameObject;
-		gameObject.isStatic = true;
-		gameObject.name = tiles[0].name;
-		gameObject.transform.SetParent(base.transform, true);
-		gameObject.transform.position = new Vector3(0f, 0f, -tiles[0].tileLength);
+		GameObject firstTileCopy = UnityEngine.Object.Instantiate(tiles[0].gameObject) as GameObject;
+		firstTileCopy.isStatic = true;
+		firstTileCopy.name = tiles[0].name;
+		firstTileCopy.transform.SetParent(base.transform, true);
+		firstTileCopy.transform.position = new Vector3(0f, 0f, -tiles[0].tileLength);
 		while (true)
 		{
 			int extraRepeat = 0;
