@@ -8,7 +8,7 @@ public class LoaderController : MonoBehaviour
 
 	private IEnumerator Start()
 	{
-		Screen.sleepTimeout = -1;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
         QualitySettings.SetQualityLevel(DataController.instance.qualityLevel);
         
         if (DataController.instance.qualityLevel == 0)
