@@ -224,7 +224,7 @@ public class CarData
         get
         {
             float price1 = (price / 33f) + (maxSpeedUpgradeLevel * price / 70f);
-            return (Mathf.FloorToInt(price1/accelerationUpgradeFactor))*100;
+            return (Mathf.FloorToInt(price1 / 100f))*100;
         }
     }
 
@@ -233,7 +233,7 @@ public class CarData
         get
         {
             float price1 = (price/35f) + (accelerationUpgradeLevel*price/75f);
-            return (Mathf.FloorToInt(price1/ accelerationUpgradeFactor))*100;
+            return (Mathf.FloorToInt(price1 / 100f))*100;
         }
     }
 
@@ -242,7 +242,7 @@ public class CarData
         get
         {
             float price1 = (price/50f) + (handlingUpgradeLevel*price/90f);
-            return (Mathf.FloorToInt(price1/ accelerationUpgradeFactor))*100;
+            return (Mathf.FloorToInt(price1 / 100f))*100;
         }
     }
 
@@ -250,8 +250,8 @@ public class CarData
     {
         get
         {
-            float price1 = (price / 50f) + (brakingUpgradeLevel * price / accelerationUpgradeFactor);
-            return (Mathf.FloorToInt(price1 / accelerationUpgradeFactor))*100;
+            float price1 = (price / 50f) + (brakingUpgradeLevel * price / 100f);
+            return (Mathf.FloorToInt(price1 / 100f))*100;
         }
     }
 
@@ -260,7 +260,7 @@ public class CarData
         get
         {
             float price1 = (price / 30f) + (nitroUpgradeLevel * price / 50f);
-            return (Mathf.FloorToInt(price1 / accelerationUpgradeFactor))*100;
+            return (Mathf.FloorToInt(price1 / 100f))*100;
         }
     }
 
