@@ -733,7 +733,7 @@ public class GameController : MonoBehaviour {
             }
         }
 
-        if(willDisplayTutorialForHighSpeed && carController.currentSpeed >= nearPassScore)
+        if(willDisplayTutorialForHighSpeed && carController.currentSpeed >= 100.0f)
         {
             willDisplayTutorialForHighSpeed = false;
             Time.timeScale = 0.0f;
@@ -748,7 +748,7 @@ public class GameController : MonoBehaviour {
 
         if (gameStatus == GameStatus.INGAME)
         {
-            if (carController.currentSpeed >= nearPassScore)
+            if (carController.currentSpeed >= 100.0f)
             {
                 currentHighSpeedDuration += Time.deltaTime;
             } else
@@ -1444,7 +1444,7 @@ public class GameController : MonoBehaviour {
 
     public static int getFinalDistanceCoins()
     {
-        return (int)(finalDistance * nearPassScore);
+        return (int)(finalDistance * 100.0f);
     }
 
     public static int getFinalNearPassCoins()
