@@ -241,7 +241,7 @@ public class InGameController : MonoBehaviour
 
         timerLabel.enabled = true;
         timerLabel.text = "3";
-        timerLabel.color = new Color32(66, 139, 55, 255);
+        timerLabel.color = startColor;
         timerLabel.rectTransform.localScale = startScale;
 
         while (Time.realtimeSinceStartup < begin + duration1)
