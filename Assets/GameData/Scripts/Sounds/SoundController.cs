@@ -386,13 +386,10 @@ public class SoundController : MonoBehaviour
 		audioMusic.pitch = 1f;
 	}
 
-	public IEnumerator tweenSound (AudioSource audio, float _startVolume, float _endVolume, float _duration)
+	public IEnumerator tweenSound (AudioSource audio, float startVolume, float endVolume, float duration)
 	{
 		float timeStart = Time.time;
-		float duration = _duration;
 		float timeEnd = timeStart + duration;
-		float startVolume = _startVolume;
-		float endVolume = _endVolume;
 		while (Time.time < timeEnd) {
 			audio.volume = Mathf.Lerp (startVolume, endVolume, (Time.time - timeStart) / duration);
 			yield return new WaitForEndOfFrame ();
