@@ -51,7 +51,7 @@ public class MiniGameController : MonoBehaviour
 	public RectTransform currentPieces;
 	[HideInInspector]
 	public bool isBusy;
-	private float _hasStartedSpinning;
+	private float _spinStartTime;
 	private float _totalSpinDuration;
 	private float _spinEndTime;
 	private MiniGamePiece _winningPiece;
@@ -264,9 +264,9 @@ public class MiniGameController : MonoBehaviour
 	public void startMovement ()
 	{
 		isSpining = true;
-		_hasStartedSpinning = Time.time;
+		_spinStartTime = Time.time;
 		_totalSpinDuration = Random.Range (11f, 14f);
-		_spinEndTime = _hasStartedSpinning + _totalSpinDuration;
+		_spinEndTime = _spinStartTime + _totalSpinDuration;
 		_winningPiece = chooseWinningPiece (_isPremiumCase ? premiumPieceDatas : standartPieceDatas);
 		_startPos = currentPieces.anchoredPosition.x;
 		_finalPos = _winningPiece.transform.localPosition.x + totalLength * Mathf.FloorToInt ((10000 / totalLength)) + Random.Range (-94f, 120f);
@@ -310,7 +310,7 @@ public class MiniGameController : MonoBehaviour
 	private IEnumerator displayResult ()
 	{
 		MenuSoundController.stopMiniGameMusic (true);
-		_hasStartedSpinning = 0;
+		_spinStartTime = 0;
 		yield return new WaitForSeconds (1);
 		fadeSprite.enabled = true;
 		fadeSprite.color = new Color (1, 1, 1, 0);
@@ -422,10 +422,10 @@ public class MiniGameController : MonoBehaviour
 				}
 			}
 		}
-		if (_hasStartedSpinning > 0) {
+		if (_spinStartTime > 0) {
 			if (Time.time < _spinEndTime) {
 				float oldPosition = currentPieces.anchoredPosition.x;
-				currentPieces.anchoredPosition = new Vector2 ((wheelAnimation.Evaluate ((Time.time - _hasStartedSpinning) / _totalSpinDuration) *
+				currentPieces.anchoredPosition = new Vector2 ((wheelAnimation.Evaluate ((Time.time - _spinStartTime) / _totalSpinDuration) *
 				                                              -1 * (_finalPos + _startPos) + _startPos) % totalLength, currentPieces.anchoredPosition.y);
 				_currentWheelVelocity = (oldPosition - currentPieces.anchoredPosition.x) / Time.deltaTime;
 			} else {
