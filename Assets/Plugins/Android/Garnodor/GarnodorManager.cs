@@ -27,7 +27,7 @@ public class GarnodorManager : MonoBehaviour
 	public static event questClaimedRewardsForQuestMilestoneEventDelegate questClaimedRewardsForQuestMilestoneEvent;
 	public static event submitScoreSucceededEventDelegate submitScoreSucceededEvent;
 	public static event submitScoreFailedEventDelegate submitScoreFailedEvent;
-	public static event incrementAchievementSucceededEventDelegate incrementAchievementFailedEvent;
+	public static event incrementAchievementFailedEventDelegate incrementAchievementFailedEvent;
 	public static event incrementAchievementSucceededEventDelegate incrementAchievementSucceededEvent;
 	public static event unlockAchievementFailedEventDelegate unlockAchievementFailedEvent;
 	public static event unlockAchievementSucceededEventDelegate unlockAchievementSucceededEvent;
