@@ -3,9 +3,6 @@ using CyraRex;
 
 public class BillingTest : MonoBehaviour
 {
-	static CyraRex.IAB.purchaseCompletionEventDelegate bp;
-	static CyraRex.IAB.purchaseCompletionEventDelegate bq;
-
 	public BillingTest ()
 	{
 	}
